@@ -1,0 +1,72 @@
+using System;
+using System.Threading;
+using SnapdragonControl.SnapdragonControlPanel_XamlTypeInfo;
+using Microsoft.UI.Xaml;
+using Microsoft.Windows.AppLifecycle;
+using WinRT;
+
+namespace SnapdragonControl
+{
+    public class Program
+    {
+        [global::System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
+
+        [global::System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
+
+        [global::System.STAThreadAttribute]
+        static int Main(string[] args)
+        {
+            try
+            {
+                // Must run before any WinRT call, including the AppInstance lookups in LaunchApp.
+                WinRT.ComWrappersSupport.InitializeComWrappers();
+                if (LaunchApp())
+                {
+                    global::Microsoft.UI.Xaml.Application.Start((p) => {
+                        // Lets awaits in the app resume on the UI dispatcher thread.
+                        var context = new global::Microsoft.UI.Dispatching.DispatcherQueueSynchronizationContext(global::Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread());
+                        global::System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+                        var bootApp = new SnapdragonControlPanel.App();
+                    });
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("An unhandled exception occurred: $" + ex.Message);
+            }
+            return 0;
+        }
+
+        static bool LaunchApp()
+        {
+            var activationArgs = AppInstance.GetCurrent().GetActivatedEventArgs();
+            var kind = activationArgs.Kind;
+
+            // The first process to register this key owns it; later launches get the owner's key
+            // back, so IsCurrent separates them.
+            var key = AppInstance.FindOrRegisterForKey("ACPInstance");
+
+            if (!key.IsCurrent)
+            {
+                // Another process owns the key: bring its main window forward and return false so
+                // Main exits without starting the UI.
+                var process = System.Diagnostics.Process.GetProcessById((int)key.ProcessId);
+                ShowWindow(process.MainWindowHandle, 9);
+                SetForegroundWindow(process.MainWindowHandle);
+                return false;
+            }
+            else
+            {
+                key.Activated += OnActivated;
+                return true;
+            }
+        }
+
+        private static void OnActivated(object? sender, Microsoft.Windows.AppLifecycle.AppActivationArguments args)
+        {
+            var kind = args.Kind;
+        }
+    }
+}

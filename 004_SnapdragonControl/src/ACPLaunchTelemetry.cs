@@ -1,0 +1,68 @@
+using System;
+using System.Threading.Tasks;
+using SnapdragonControl.Events;
+using SnapdragonControl.Models.Manager;
+
+namespace SnapdragonControl
+{
+    /// <summary>
+    /// Sends one launch event once all four init events have fired and the user has allowed
+    /// analytics.
+    /// </summary>
+    public class ACPLaunchTelemetry
+    {
+        // Result flags on initialization complete events
+        private bool GameCoversInitComplete = false;
+        private bool InstalledDriverVersionAvailable = false;
+        private bool PackageScanComplete = false;
+        private bool GameMetadataInitComplete = false;
+
+        private void CheckAndSendTelemetryData()
+        {
+            // Nothing resets the flags, so a later event or a second dialog completion passes this
+            // check again and posts another launch event.
+            if (GameCoversInitComplete && InstalledDriverVersionAvailable && PackageScanComplete && GameMetadataInitComplete && PreferencesModel.AnalyticsPreferenceAvailable && PreferencesModel.AnalyticsEnabled)
+            {
+                TelemetryHttpBody TelemetryBody = new TelemetryHttpBody(ACPTelemetryEvents.ACPLaunch, null);
+                var jsonBody = AnalyticsModel.GetSerializedTelemetry(TelemetryBody);
+                // Fire-and-forget: the post runs on the thread pool and its result or exception is
+                // not observed here.
+                _ = Task.Run(async () => await AnalyticsModel.PostTelemetryEvent(jsonBody, ACPTelemetryEvents.ACPLaunch));
+            }
+        }
+
+        public ACPLaunchTelemetry()
+        {
+            Controller.GameCoversInitComplete += (o, e) =>
+            {
+                GameCoversInitComplete = true;
+                CheckAndSendTelemetryData();
+            };
+
+            Controller.InstalledDriverVersionAvailable += (o, e) =>
+            {
+                InstalledDriverVersionAvailable = true;
+                CheckAndSendTelemetryData();
+            };
+
+            Controller.PackageScanComplete += (o, e) =>
+            {
+                PackageScanComplete = true;
+                CheckAndSendTelemetryData();
+            };
+
+            Controller.GameMetadataInitComplete += (o, e) =>
+            {
+                GameMetadataInitComplete = true;
+                CheckAndSendTelemetryData();
+            };
+
+            // Init can finish before consent is known; rechecking when the dialog completes sends
+            // the held launch event.
+            View.AnalyticsDialogComplete += (o, e) =>
+            {
+                CheckAndSendTelemetryData();
+            };
+        }
+    }
+}
