@@ -1,4 +1,3 @@
-using EvviZa.DriverWorkarounds;
 using Newtonsoft.Json;
 
 namespace EvviZa.SupportedGames.Common
