@@ -61,29 +61,23 @@ namespace EvviZa.SupportedGames.Common
                 string trimmedLine = line.Trim();
                 if (!string.IsNullOrWhiteSpace(trimmedLine) && trimmedLine != "{" && trimmedLine != "}")
                 {
-                    // Only lines of the form "key" "value" on one line are read; comments, nested
-                    // blocks and unquoted tokens are skipped. Keys cannot be empty, but values
-                    // can.
+                    // Only lines of the form "key" "value" on one line are read, and the root key
+                    // alone on its line before them; comments, nested blocks and unquoted tokens are
+                    // skipped. Keys cannot be empty, but values can.
                     var match = Regex.Match(trimmedLine, @"""([^""]+)""\s+""([^""]*)""");
-                    if (match.Success)
+                    var rootMatch = Regex.Match(trimmedLine, @"^""([^""]+)""$");
+                    if (rootMatch.Success && config.Settings.Count == 0)
+                    {
+                        config.RootKey = rootMatch.Groups[1].Value;
+                    }
+                    else if (match.Success)
                     {
                         string key = match.Groups[1].Value;
                         string value = match.Groups[2].Value;
                         
-                        // If this is the first key that could be a root key, set it as root
-                        if (config.Settings.Count == 0 && 
-                            !key.StartsWith("setting.") && 
-                            !key.Equals("Version") && 
-                            !key.Equals("Autoconfig"))
-                        {
-                            config.RootKey = key;
-                        }
-                        else
-                        {
-                            // A key that repeats keeps the position of its first occurrence and
-                            // the value of its last, through the indexer's replace-in-place rule.
-                            config.Settings[key] = value;
-                        }
+                        // A key that repeats keeps the position of its first occurrence and
+                        // the value of its last, through the indexer's replace-in-place rule.
+                        config.Settings[key] = value;
                     }
                 }
             }
