@@ -25,7 +25,9 @@ namespace CoreInterface
         /// for the event.
         /// </summary>
         void UpdateSystemInfo();
+        IDictionary<string, IList<IDictionary<string, PropertyDetails>>> GetSystemInfo();
         IDictionary<string, string> GetDriverInfo();
+        bool CreateAppProfile(AppProfile profile, bool doCreate);
         bool DeleteAppProfile(string appName);
         string GetAppProfileFile(string appName);
         IDictionary<string, string> GetAppAssocBinaryKeys(string appName);

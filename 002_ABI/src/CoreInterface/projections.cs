@@ -11,6 +11,11 @@ namespace CoreInterface
     [global::ABI.CoreInterface.CoreAPIRcwFactory]
     public sealed partial class CoreAPI : global::System.Runtime.InteropServices.ICustomQueryInterface, global::WinRT.IWinRTObject, global::System.Runtime.InteropServices.IDynamicInterfaceCastable, global::System.Runtime.InteropServices.Marshalling.IUnmanagedVirtualMethodTableProvider
     {
+        private static global::WinRT.IObjectReference ___objRef_global__CoreInterface_CoreAPI;
+        private readonly global::WinRT.IObjectReference _inner;
+        private global::System.Collections.Concurrent.ConcurrentDictionary<global::System.RuntimeTypeHandle, global::WinRT.IObjectReference> _queryInterfaceCache;
+        private global::System.Collections.Concurrent.ConcurrentDictionary<global::System.RuntimeTypeHandle, object> _additionalTypeData;
+
         /// <summary>
         /// The pointer identifies the native object for equality, hashing and registration. When
         /// _inner is unset it falls back to the native object exposed through IWinRTObject.
@@ -251,6 +256,11 @@ namespace CoreInterface
     [global::ABI.CoreInterface.AppProfileRcwFactory]
     public sealed partial class AppProfile : global::System.Runtime.InteropServices.ICustomQueryInterface, global::WinRT.IWinRTObject, global::System.Runtime.InteropServices.IDynamicInterfaceCastable, global::System.Runtime.InteropServices.Marshalling.IUnmanagedVirtualMethodTableProvider
     {
+        private static global::WinRT.IObjectReference ___objRef_global__CoreInterface_AppProfile;
+        private readonly global::WinRT.IObjectReference _inner;
+        private global::System.Collections.Concurrent.ConcurrentDictionary<global::System.RuntimeTypeHandle, global::WinRT.IObjectReference> _queryInterfaceCache;
+        private global::System.Collections.Concurrent.ConcurrentDictionary<global::System.RuntimeTypeHandle, object> _additionalTypeData;
+
         /// <summary>
         /// The pointer identifies the native object for equality, hashing and registration. When
         /// _inner is unset it falls back to the native object exposed through IWinRTObject.
@@ -462,6 +472,11 @@ namespace CoreInterface
     [global::ABI.CoreInterface.LoggerRcwFactory]
     public sealed partial class Logger : global::System.Runtime.InteropServices.ICustomQueryInterface, global::WinRT.IWinRTObject, global::System.Runtime.InteropServices.IDynamicInterfaceCastable, global::System.Runtime.InteropServices.Marshalling.IUnmanagedVirtualMethodTableProvider
     {
+        private static global::WinRT.IObjectReference ___objRef_global__CoreInterface_Logger;
+        private readonly global::WinRT.IObjectReference _inner;
+        private global::System.Collections.Concurrent.ConcurrentDictionary<global::System.RuntimeTypeHandle, global::WinRT.IObjectReference> _queryInterfaceCache;
+        private global::System.Collections.Concurrent.ConcurrentDictionary<global::System.RuntimeTypeHandle, object> _additionalTypeData;
+
         /// <summary>
         /// The pointer identifies the native object for equality, hashing and registration. When
         /// _inner is unset it falls back to the native object exposed through IWinRTObject.
@@ -593,6 +608,11 @@ namespace CoreInterface
     [global::ABI.CoreInterface.PropertyDetailsRcwFactory]
     public sealed partial class PropertyDetails : global::System.Runtime.InteropServices.ICustomQueryInterface, global::WinRT.IWinRTObject, global::System.Runtime.InteropServices.IDynamicInterfaceCastable, global::System.Runtime.InteropServices.Marshalling.IUnmanagedVirtualMethodTableProvider
     {
+        private static global::WinRT.IObjectReference ___objRef_global__CoreInterface_PropertyDetails;
+        private readonly global::WinRT.IObjectReference _inner;
+        private global::System.Collections.Concurrent.ConcurrentDictionary<global::System.RuntimeTypeHandle, global::WinRT.IObjectReference> _queryInterfaceCache;
+        private global::System.Collections.Concurrent.ConcurrentDictionary<global::System.RuntimeTypeHandle, object> _additionalTypeData;
+
         /// <summary>
         /// The pointer identifies the native object for equality, hashing and registration. When
         /// _inner is unset it falls back to the native object exposed through IWinRTObject.

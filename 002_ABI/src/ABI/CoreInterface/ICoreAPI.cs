@@ -130,8 +130,62 @@ namespace ABI.CoreInterface
         }
     }
 
+    [global::System.Runtime.InteropServices.DynamicInterfaceCastableImplementation]
+    [Guid("CE5C4C93-2B11-5FF3-9ACD-965EF307CA38")]
+    internal interface ICoreAPI : global::CoreInterface.ICoreAPI
+    {
+        private static global::WinRT.IObjectReference ObjRef(object self) => ((global::WinRT.IWinRTObject)self).GetObjectReferenceForType(typeof(global::CoreInterface.ICoreAPI).TypeHandle);
+
+        void global::CoreInterface.ICoreAPI.Initialize(string appDataPath, string binPath) => ICoreAPIMethods.Initialize(ObjRef(this), appDataPath, binPath);
+        bool global::CoreInterface.ICoreAPI.IsInitialized() => ICoreAPIMethods.IsInitialized(ObjRef(this));
+        void global::CoreInterface.ICoreAPI.ShutdownCoreService() => ICoreAPIMethods.ShutdownCoreService(ObjRef(this));
+        global::System.Collections.Generic.IDictionary<string, global::System.Collections.Generic.IList<string>> global::CoreInterface.ICoreAPI.GetStandardProfile() => ICoreAPIMethods.GetStandardProfile(ObjRef(this));
+        global::System.Collections.Generic.IDictionary<string, string> global::CoreInterface.ICoreAPI.GetSettingsUsageTips() => ICoreAPIMethods.GetSettingsUsageTips(ObjRef(this));
+        void global::CoreInterface.ICoreAPI.UpdateSystemInfo() => ICoreAPIMethods.UpdateSystemInfo(ObjRef(this));
+        global::System.Collections.Generic.IDictionary<string, global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>>> global::CoreInterface.ICoreAPI.GetSystemInfo() => ICoreAPIMethods.GetSystemInfo(ObjRef(this));
+        global::System.Collections.Generic.IDictionary<string, string> global::CoreInterface.ICoreAPI.GetDriverInfo() => ICoreAPIMethods.GetDriverInfo(ObjRef(this));
+        bool global::CoreInterface.ICoreAPI.CreateAppProfile(global::CoreInterface.AppProfile profile, bool doCreate) => ICoreAPIMethods.CreateAppProfile(ObjRef(this), profile, doCreate);
+        bool global::CoreInterface.ICoreAPI.DeleteAppProfile(string appName) => ICoreAPIMethods.DeleteAppProfile(ObjRef(this), appName);
+        string global::CoreInterface.ICoreAPI.GetAppProfileFile(string appName) => ICoreAPIMethods.GetAppProfileFile(ObjRef(this), appName);
+        global::System.Collections.Generic.IDictionary<string, string> global::CoreInterface.ICoreAPI.GetAppAssocBinaryKeys(string appName) => ICoreAPIMethods.GetAppAssocBinaryKeys(ObjRef(this), appName);
+        global::System.Collections.Generic.IDictionary<string, string> global::CoreInterface.ICoreAPI.GetAppAssocBinaryProfileFiles(string appName) => ICoreAPIMethods.GetAppAssocBinaryProfileFiles(ObjRef(this), appName);
+        void global::CoreInterface.ICoreAPI.UpdateDisplayInfo() => ICoreAPIMethods.UpdateDisplayInfo(ObjRef(this));
+        global::System.Collections.Generic.IDictionary<string, string> global::CoreInterface.ICoreAPI.GetDisplayInfo() => ICoreAPIMethods.GetDisplayInfo(ObjRef(this));
+        void global::CoreInterface.ICoreAPI.SetDisplayConfiguration(string featureName, uint level) => ICoreAPIMethods.SetDisplayConfiguration(ObjRef(this), featureName, level);
+
+        event global::System.EventHandler<global::CoreInterface.UIEvent> global::CoreInterface.ICoreAPI.RaiseUIEvent
+        {
+            add => ICoreAPIMethods.Get_RaiseUIEvent2(ObjRef(this), this).Subscribe(value);
+            remove => ICoreAPIMethods.Get_RaiseUIEvent2(ObjRef(this), this).Unsubscribe(value);
+        }
+    }
+
+    /// <summary>
+    /// One call per member of ICoreAPI, by vtable slot: IInspectable takes 0 to 5, then Initialize,
+    /// IsInitialized, ShutdownCoreService and the RaiseUIEvent add and remove, then the other
+    /// methods in the order CoreAPI declares them.
+    /// </summary>
     internal static partial class ICoreAPIMethods
     {
+        public static global::System.Guid IID => typeof(global::CoreInterface.ICoreAPI).GUID;
+
+        public static void Initialize(global::WinRT.IObjectReference _obj, string appDataPath, string binPath) => VtableCall.Invoke(_obj, 6, appDataPath, binPath);
+        public static bool IsInitialized(global::WinRT.IObjectReference _obj) => VtableCall.GetBool(_obj, 7);
+        public static void ShutdownCoreService(global::WinRT.IObjectReference _obj) => VtableCall.Invoke(_obj, 8);
+        public static global::System.Collections.Generic.IDictionary<string, global::System.Collections.Generic.IList<string>> GetStandardProfile(global::WinRT.IObjectReference _obj) => VtableCall.Get<global::System.Collections.Generic.IDictionary<string, global::System.Collections.Generic.IList<string>>>(_obj, 11);
+        public static global::System.Collections.Generic.IDictionary<string, string> GetSettingsUsageTips(global::WinRT.IObjectReference _obj) => VtableCall.Get<global::System.Collections.Generic.IDictionary<string, string>>(_obj, 12);
+        public static void UpdateSystemInfo(global::WinRT.IObjectReference _obj) => VtableCall.Invoke(_obj, 13);
+        public static global::System.Collections.Generic.IDictionary<string, global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>>> GetSystemInfo(global::WinRT.IObjectReference _obj) => VtableCall.Get<global::System.Collections.Generic.IDictionary<string, global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>>>>(_obj, 14);
+        public static global::System.Collections.Generic.IDictionary<string, string> GetDriverInfo(global::WinRT.IObjectReference _obj) => VtableCall.Get<global::System.Collections.Generic.IDictionary<string, string>>(_obj, 15);
+        public static bool CreateAppProfile(global::WinRT.IObjectReference _obj, global::CoreInterface.AppProfile profile, bool doCreate) => VtableCall.GetBool(_obj, 16, profile, doCreate);
+        public static bool DeleteAppProfile(global::WinRT.IObjectReference _obj, string appName) => VtableCall.GetBool(_obj, 17, appName);
+        public static string GetAppProfileFile(global::WinRT.IObjectReference _obj, string appName) => VtableCall.Get<string, string>(_obj, 18, appName);
+        public static global::System.Collections.Generic.IDictionary<string, string> GetAppAssocBinaryKeys(global::WinRT.IObjectReference _obj, string appName) => VtableCall.Get<string, global::System.Collections.Generic.IDictionary<string, string>>(_obj, 19, appName);
+        public static global::System.Collections.Generic.IDictionary<string, string> GetAppAssocBinaryProfileFiles(global::WinRT.IObjectReference _obj, string appName) => VtableCall.Get<string, global::System.Collections.Generic.IDictionary<string, string>>(_obj, 20, appName);
+        public static void UpdateDisplayInfo(global::WinRT.IObjectReference _obj) => VtableCall.Invoke(_obj, 21);
+        public static global::System.Collections.Generic.IDictionary<string, string> GetDisplayInfo(global::WinRT.IObjectReference _obj) => VtableCall.Get<global::System.Collections.Generic.IDictionary<string, string>>(_obj, 22);
+        public static void SetDisplayConfiguration(global::WinRT.IObjectReference _obj, string featureName, uint level) => VtableCall.Invoke(_obj, 23, featureName, level);
+
         /// <summary>
         /// One event source per managed object; a weak table so holding an event source does not
         /// keep that object alive.

@@ -11,8 +11,8 @@ namespace ABI.CoreInterface
         /// Null yields a null reference rather than a marshaler, so callers must tolerate a default
         /// IObjectReference.
         /// </summary>
-        public static global::WinRT.IObjectReference CreateMarshaler(global::CoreInterface.Logger obj) => obj is not null ? global::WinRT.MarshalInspectable<global::CoreInterface.Logger >.CreateMarshaler<global::WinRT.Interop.IUnknownVftbl>(obj, ABI.CoreInterface.ILoggerMethods.IID, autoTrackReferences:true) : default;
-        public static global::WinRT.ObjectReferenceValue CreateMarshaler2(global::CoreInterface.Logger obj) => global::WinRT.MarshalInspectable<object>.CreateMarshaler2(obj, ABI.CoreInterface.ILoggerMethods.IID, autoTrackReferences:true);
+        public static global::WinRT.IObjectReference CreateMarshaler(global::CoreInterface.Logger obj) => obj is not null ? global::WinRT.MarshalInspectable<global::CoreInterface.Logger >.CreateMarshaler<global::WinRT.Interop.IUnknownVftbl>(obj, ABI.CoreInterface.ILoggerMethods.IID, true) : default;
+        public static global::WinRT.ObjectReferenceValue CreateMarshaler2(global::CoreInterface.Logger obj) => global::WinRT.MarshalInspectable<object>.CreateMarshaler2(obj, ABI.CoreInterface.ILoggerMethods.IID, true);
         public static nint GetAbi(global::WinRT.IObjectReference value) => value is not null ? global::WinRT.MarshalInterfaceHelper<object>.GetAbi(value) : default;
 
         /// <summary>
@@ -55,10 +55,10 @@ namespace CoreInterface
     [global::WinRT.WindowsRuntimeType("CoreInterface")]
     internal interface ILogger
     {
-        void LogD(string logStatement);
-        void LogI(string logStatement);
-        void LogW(string logStatement);
-        void LogE(string logStatement);
+        void LogD(string tag, string logStatement);
+        void LogI(string tag, string logStatement);
+        void LogW(string tag, string logStatement);
+        void LogE(string tag, string logStatement);
     }
 }
 namespace ABI.CoreInterface
@@ -71,5 +71,32 @@ namespace ABI.CoreInterface
         /// side.
         /// </summary>
         public override object CreateInstance(global::WinRT.IInspectable inspectable) => new global::CoreInterface.Logger(inspectable.ObjRef);
+    }
+}
+namespace ABI.CoreInterface
+{
+    [global::System.Runtime.InteropServices.DynamicInterfaceCastableImplementation]
+    [Guid("5C43FC3F-BFD0-5A58-A594-01E3C77EA035")]
+    internal interface ILogger : global::CoreInterface.ILogger
+    {
+        private static IObjectReference ObjRef(object self) => ((IWinRTObject)self).GetObjectReferenceForType(typeof(global::CoreInterface.ILogger).TypeHandle);
+
+        void global::CoreInterface.ILogger.LogD(string tag, string logStatement) => ILoggerMethods.LogD(ObjRef(this), tag, logStatement);
+        void global::CoreInterface.ILogger.LogI(string tag, string logStatement) => ILoggerMethods.LogI(ObjRef(this), tag, logStatement);
+        void global::CoreInterface.ILogger.LogW(string tag, string logStatement) => ILoggerMethods.LogW(ObjRef(this), tag, logStatement);
+        void global::CoreInterface.ILogger.LogE(string tag, string logStatement) => ILoggerMethods.LogE(ObjRef(this), tag, logStatement);
+    }
+
+    /// <summary>
+    /// LogD, LogI, LogW and LogE from vtable slot 6.
+    /// </summary>
+    internal static class ILoggerMethods
+    {
+        public static Guid IID => typeof(global::CoreInterface.ILogger).GUID;
+
+        public static void LogD(IObjectReference _obj, string tag, string logStatement) => VtableCall.Invoke(_obj, 6, tag, logStatement);
+        public static void LogI(IObjectReference _obj, string tag, string logStatement) => VtableCall.Invoke(_obj, 7, tag, logStatement);
+        public static void LogW(IObjectReference _obj, string tag, string logStatement) => VtableCall.Invoke(_obj, 8, tag, logStatement);
+        public static void LogE(IObjectReference _obj, string tag, string logStatement) => VtableCall.Invoke(_obj, 9, tag, logStatement);
     }
 }

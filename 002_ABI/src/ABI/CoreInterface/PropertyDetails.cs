@@ -11,8 +11,8 @@ namespace ABI.CoreInterface
         /// Null yields a null reference rather than a marshaler, so callers must tolerate a default
         /// IObjectReference.
         /// </summary>
-        public static global::WinRT.IObjectReference CreateMarshaler(global::CoreInterface.PropertyDetails obj) => obj is not null ? global::WinRT.MarshalInspectable<global::CoreInterface.PropertyDetails >.CreateMarshaler<global::WinRT.Interop.IUnknownVftbl>(obj, ABI.CoreInterface.IPropertyDetailsMethods.IID, autoTrackReferences:true) : default;
-        public static global::WinRT.ObjectReferenceValue CreateMarshaler2(global::CoreInterface.PropertyDetails obj) => global::WinRT.MarshalInspectable<object>.CreateMarshaler2(obj, ABI.CoreInterface.IPropertyDetailsMethods.IID, autoTrackReferences:true);
+        public static global::WinRT.IObjectReference CreateMarshaler(global::CoreInterface.PropertyDetails obj) => obj is not null ? global::WinRT.MarshalInspectable<global::CoreInterface.PropertyDetails >.CreateMarshaler<global::WinRT.Interop.IUnknownVftbl>(obj, ABI.CoreInterface.IPropertyDetailsMethods.IID, true) : default;
+        public static global::WinRT.ObjectReferenceValue CreateMarshaler2(global::CoreInterface.PropertyDetails obj) => global::WinRT.MarshalInspectable<object>.CreateMarshaler2(obj, ABI.CoreInterface.IPropertyDetailsMethods.IID, true);
         public static nint GetAbi(global::WinRT.IObjectReference value) => value is not null ? global::WinRT.MarshalInterfaceHelper<object>.GetAbi(value) : default;
 
         /// <summary>
@@ -73,5 +73,36 @@ namespace ABI.CoreInterface
         /// existing reference.
         /// </summary>
         public override object CreateInstance(global::WinRT.IInspectable inspectable) => new global::CoreInterface.PropertyDetails(inspectable.ObjRef);
+    }
+}
+namespace ABI.CoreInterface
+{
+    [global::System.Runtime.InteropServices.DynamicInterfaceCastableImplementation]
+    [Guid("6324548C-F04D-5E5B-AF12-826B1A3CEE6F")]
+    internal interface IPropertyDetails : global::CoreInterface.IPropertyDetails
+    {
+        private static IObjectReference ObjRef(object self) => ((IWinRTObject)self).GetObjectReferenceForType(typeof(global::CoreInterface.IPropertyDetails).TypeHandle);
+
+        bool global::CoreInterface.IPropertyDetails.IsVizPriority { get => IPropertyDetailsMethods.get_IsVizPriority(ObjRef(this)); set => IPropertyDetailsMethods.set_IsVizPriority(ObjRef(this), value); }
+        string global::CoreInterface.IPropertyDetails.Metric { get => IPropertyDetailsMethods.get_Metric(ObjRef(this)); set => IPropertyDetailsMethods.set_Metric(ObjRef(this), value); }
+        string global::CoreInterface.IPropertyDetails.ToolTip { get => IPropertyDetailsMethods.get_ToolTip(ObjRef(this)); set => IPropertyDetailsMethods.set_ToolTip(ObjRef(this), value); }
+        string global::CoreInterface.IPropertyDetails.Value { get => IPropertyDetailsMethods.get_Value(ObjRef(this)); set => IPropertyDetailsMethods.set_Value(ObjRef(this), value); }
+    }
+
+    /// <summary>
+    /// The get and put of each property, in declaration order from vtable slot 6.
+    /// </summary>
+    internal static class IPropertyDetailsMethods
+    {
+        public static Guid IID => typeof(global::CoreInterface.IPropertyDetails).GUID;
+
+        public static bool get_IsVizPriority(IObjectReference _obj) => VtableCall.GetBool(_obj, 6);
+        public static void set_IsVizPriority(IObjectReference _obj, bool value) => VtableCall.SetBool(_obj, 7, value);
+        public static string get_Metric(IObjectReference _obj) => VtableCall.Get<string>(_obj, 8);
+        public static void set_Metric(IObjectReference _obj, string value) => VtableCall.Invoke(_obj, 9, value);
+        public static string get_ToolTip(IObjectReference _obj) => VtableCall.Get<string>(_obj, 10);
+        public static void set_ToolTip(IObjectReference _obj, string value) => VtableCall.Invoke(_obj, 11, value);
+        public static string get_Value(IObjectReference _obj) => VtableCall.Get<string>(_obj, 12);
+        public static void set_Value(IObjectReference _obj, string value) => VtableCall.Invoke(_obj, 13, value);
     }
 }

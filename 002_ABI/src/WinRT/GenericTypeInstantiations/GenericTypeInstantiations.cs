@@ -34,6 +34,13 @@ namespace WinRT.GenericTypeInstantiations
         /// this value to force that.
         /// </summary>
         private static bool Initialized { get; } = Init();
+
+        // IMap: Lookup 6, Size 7, HasKey 8, GetView 9, Insert 10, Remove 11, Clear 12.
+        private static global::System.Collections.Generic.IList<string> Lookup(IObjectReference obj, string key) => global::ABI.CoreInterface.VtableCall.Get<string, global::System.Collections.Generic.IList<string>>(obj, 6, key);
+        private static bool HasKey(IObjectReference obj, string key) => global::ABI.CoreInterface.VtableCall.GetBool(obj, 8, key);
+        private static global::System.Collections.Generic.IReadOnlyDictionary<string, global::System.Collections.Generic.IList<string>> GetView(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.IReadOnlyDictionary<string, global::System.Collections.Generic.IList<string>>>(obj, 9);
+        private static bool Insert(IObjectReference obj, string key, global::System.Collections.Generic.IList<string> value) => global::ABI.CoreInterface.VtableCall.GetBool(obj, 10, key, value);
+        private static void Remove(IObjectReference obj, string key) => global::ABI.CoreInterface.VtableCall.Invoke(obj, 11, key);
     }
 
     internal static partial class Windows_Foundation_Collections_IMap_2_String__Windows_Foundation_Collections_IVector_1_Windows_Foundation_Collections_IMap_2_String__CoreInterface_PropertyDetails__
@@ -60,6 +67,13 @@ namespace WinRT.GenericTypeInstantiations
         /// Running Init here means touching EnsureInitialized is enough to register the nested map.
         /// </summary>
         private static bool Initialized { get; } = Init();
+
+        // IMap: Lookup 6, Size 7, HasKey 8, GetView 9, Insert 10, Remove 11, Clear 12.
+        private static global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>> Lookup(IObjectReference obj, string key) => global::ABI.CoreInterface.VtableCall.Get<string, global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>>>(obj, 6, key);
+        private static bool HasKey(IObjectReference obj, string key) => global::ABI.CoreInterface.VtableCall.GetBool(obj, 8, key);
+        private static global::System.Collections.Generic.IReadOnlyDictionary<string, global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>>> GetView(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.IReadOnlyDictionary<string, global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>>>>(obj, 9);
+        private static bool Insert(IObjectReference obj, string key, global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>> value) => global::ABI.CoreInterface.VtableCall.GetBool(obj, 10, key, value);
+        private static void Remove(IObjectReference obj, string key) => global::ABI.CoreInterface.VtableCall.Invoke(obj, 11, key);
     }
 
     internal static partial class Windows_Foundation_Collections_IMap_2_String__String
@@ -82,6 +96,13 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IMap: Lookup 6, Size 7, HasKey 8, GetView 9, Insert 10, Remove 11, Clear 12.
+        private static string Lookup(IObjectReference obj, string key) => global::ABI.CoreInterface.VtableCall.Get<string, string>(obj, 6, key);
+        private static bool HasKey(IObjectReference obj, string key) => global::ABI.CoreInterface.VtableCall.GetBool(obj, 8, key);
+        private static global::System.Collections.Generic.IReadOnlyDictionary<string, string> GetView(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.IReadOnlyDictionary<string, string>>(obj, 9);
+        private static bool Insert(IObjectReference obj, string key, string value) => global::ABI.CoreInterface.VtableCall.GetBool(obj, 10, key, value);
+        private static void Remove(IObjectReference obj, string key) => global::ABI.CoreInterface.VtableCall.Invoke(obj, 11, key);
     }
 
     internal static partial class Windows_Foundation_Collections_IVector_1_String
@@ -94,6 +115,16 @@ namespace WinRT.GenericTypeInstantiations
         /// EnsureInitialized is first called.
         /// </summary>
         private static bool Initialized { get; } = Init();
+
+        /// <summary>
+        /// WinRT.Runtime calls this instantiation by itself; its elements are enumerated through
+        /// the iterable loaded here.
+        /// </summary>
+        static bool Init()
+        {
+            _ = global::WinRT.GenericTypeInstantiations.Windows_Foundation_Collections_IIterable_1_String.EnsureInitialized();
+            return true;
+        }
     }
 
     internal static partial class Windows_Foundation_EventHandler_1_CoreInterface_UIEvent
@@ -105,6 +136,38 @@ namespace WinRT.GenericTypeInstantiations
         /// Forces one-time setup when ICoreAPIMethods builds its event table.
         /// </summary>
         private static bool Initialized { get; } = Init();
+
+        /// <summary>
+        /// Registers both directions of the delegate: Do_Abi_Invoke for a managed handler that the
+        /// native side holds, and Invoke for a native handler that managed code calls.
+        /// </summary>
+        unsafe static bool Init()
+        {
+            global::ABI.System.EventHandlerMethods<global::CoreInterface.UIEvent, global::ABI.CoreInterface.UIEvent>.InitCcw(&Do_Abi_Invoke);
+            global::ABI.System.EventHandlerMethods<global::CoreInterface.UIEvent, global::ABI.CoreInterface.UIEvent>.InitRcwHelper(&Invoke);
+            return true;
+        }
+
+        /// <summary>
+        /// The delegate's Invoke is slot 3, after IUnknown.
+        /// </summary>
+        private static unsafe void Invoke(IObjectReference objRef, object sender, global::CoreInterface.UIEvent args)
+        {
+            IntPtr ThisPtr = objRef.ThisPtr;
+            ObjectReferenceValue __sender = default;
+            global::ABI.CoreInterface.UIEvent.Marshaler __args = default;
+            try
+            {
+                __sender = MarshalInspectable<object>.CreateMarshaler2(sender);
+                __args = global::ABI.CoreInterface.UIEvent.CreateMarshaler(args);
+                ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<IntPtr, IntPtr, global::ABI.CoreInterface.UIEvent, int>**)ThisPtr)[3](ThisPtr, MarshalInspectable<object>.GetAbi(__sender), global::ABI.CoreInterface.UIEvent.GetAbi(__args)));
+            }
+            finally
+            {
+                MarshalInspectable<object>.DisposeMarshaler(__sender);
+                global::ABI.CoreInterface.UIEvent.DisposeMarshaler(__args);
+            }
+        }
         /// <summary>
         /// Native code calls this directly through a stdcall pointer, so it must not let a managed
         /// exception cross back; every path returns an HRESULT.
@@ -139,6 +202,16 @@ namespace WinRT.GenericTypeInstantiations
         public static bool EnsureInitialized() => Initialized;
 
         private static bool Initialized { get; } = Init();
+
+        /// <summary>
+        /// WinRT.Runtime calls this instantiation by itself; its elements are enumerated through
+        /// the iterable loaded here.
+        /// </summary>
+        static bool Init()
+        {
+            _ = global::WinRT.GenericTypeInstantiations.Windows_Foundation_Collections_IIterable_1_String.EnsureInitialized();
+            return true;
+        }
     }
 
     internal static partial class Windows_Foundation_Collections_IIterable_1_String
@@ -159,6 +232,9 @@ namespace WinRT.GenericTypeInstantiations
         /// Registration happens once, on first call to EnsureInitialized.
         /// </summary>
         private static bool Initialized { get; } = Init();
+
+        // IIterable: First 6.
+        private static global::System.Collections.Generic.IEnumerator<string> First(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.IEnumerator<string>>(obj, 6);
     }
 
     internal static partial class Windows_Foundation_Collections_IMapView_2_String__Windows_Foundation_Collections_IVector_1_Windows_Foundation_Collections_IMap_2_String__CoreInterface_PropertyDetails__
@@ -167,6 +243,16 @@ namespace WinRT.GenericTypeInstantiations
         public static bool EnsureInitialized() => Initialized;
 
         private static bool Initialized { get; } = Init();
+
+        /// <summary>
+        /// WinRT.Runtime calls this instantiation by itself; its elements are enumerated through
+        /// the iterable loaded here.
+        /// </summary>
+        static bool Init()
+        {
+            _ = global::WinRT.GenericTypeInstantiations.Windows_Foundation_Collections_IIterable_1_Windows_Foundation_Collections_IKeyValuePair_2_String__Windows_Foundation_Collections_IVector_1_Windows_Foundation_Collections_IMap_2_String__CoreInterface_PropertyDetails___.EnsureInitialized();
+            return true;
+        }
     }
 
     internal static partial class Windows_Foundation_Collections_IMapView_2_String__String
@@ -175,6 +261,16 @@ namespace WinRT.GenericTypeInstantiations
         public static bool EnsureInitialized() => Initialized;
 
         private static bool Initialized { get; } = Init();
+
+        /// <summary>
+        /// WinRT.Runtime calls this instantiation by itself; its elements are enumerated through
+        /// the iterable loaded here.
+        /// </summary>
+        static bool Init()
+        {
+            _ = global::WinRT.GenericTypeInstantiations.Windows_Foundation_Collections_IIterable_1_Windows_Foundation_Collections_IKeyValuePair_2_String__String_.EnsureInitialized();
+            return true;
+        }
     }
 
     internal static partial class Windows_Foundation_Collections_IIterable_1_Windows_Foundation_Collections_IKeyValuePair_2_String__Windows_Foundation_Collections_IVector_1_String__
@@ -191,6 +287,9 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IIterable: First 6.
+        private static global::System.Collections.Generic.IEnumerator<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.IList<string>>> First(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.IEnumerator<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.IList<string>>>>(obj, 6);
     }
 
     internal static partial class Windows_Foundation_Collections_IIterable_1_Windows_Foundation_Collections_IKeyValuePair_2_String__Windows_Foundation_Collections_IVector_1_Windows_Foundation_Collections_IMap_2_String__CoreInterface_PropertyDetails___
@@ -208,6 +307,9 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IIterable: First 6.
+        private static global::System.Collections.Generic.IEnumerator<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>>>> First(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.IEnumerator<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>>>>>(obj, 6);
     }
 
     internal static partial class Windows_Foundation_Collections_IMapView_2_String__Windows_Foundation_Collections_IVector_1_String_
@@ -216,6 +318,16 @@ namespace WinRT.GenericTypeInstantiations
         public static bool EnsureInitialized() => Initialized;
 
         private static bool Initialized { get; } = Init();
+
+        /// <summary>
+        /// WinRT.Runtime calls this instantiation by itself; its elements are enumerated through
+        /// the iterable loaded here.
+        /// </summary>
+        static bool Init()
+        {
+            _ = global::WinRT.GenericTypeInstantiations.Windows_Foundation_Collections_IIterable_1_Windows_Foundation_Collections_IKeyValuePair_2_String__Windows_Foundation_Collections_IVector_1_String__.EnsureInitialized();
+            return true;
+        }
     }
 
     internal static partial class Windows_Foundation_Collections_IVector_1_Windows_Foundation_Collections_IMap_2_String__CoreInterface_PropertyDetails_
@@ -224,6 +336,16 @@ namespace WinRT.GenericTypeInstantiations
         public static bool EnsureInitialized() => Initialized;
 
         private static bool Initialized { get; } = Init();
+
+        /// <summary>
+        /// WinRT.Runtime calls this instantiation by itself; its elements are enumerated through
+        /// the iterable loaded here.
+        /// </summary>
+        static bool Init()
+        {
+            _ = global::WinRT.GenericTypeInstantiations.Windows_Foundation_Collections_IIterable_1_Windows_Foundation_Collections_IMap_2_String__CoreInterface_PropertyDetails_.EnsureInitialized();
+            return true;
+        }
     }
 
     internal static partial class Windows_Foundation_Collections_IIterable_1_Windows_Foundation_Collections_IKeyValuePair_2_String__String_
@@ -240,6 +362,9 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IIterable: First 6.
+        private static global::System.Collections.Generic.IEnumerator<global::System.Collections.Generic.KeyValuePair<string, string>> First(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.IEnumerator<global::System.Collections.Generic.KeyValuePair<string, string>>>(obj, 6);
     }
 
     internal static partial class Windows_Foundation_Collections_IIterable_1_Windows_Foundation_Collections_IMap_2_String__CoreInterface_PropertyDetails_
@@ -256,6 +381,9 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IIterable: First 6.
+        private static global::System.Collections.Generic.IEnumerator<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>> First(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.IEnumerator<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>>>(obj, 6);
     }
 
     internal static partial class Windows_Foundation_Collections_IVectorView_1_Windows_Foundation_Collections_IMap_2_String__CoreInterface_PropertyDetails_
@@ -264,6 +392,16 @@ namespace WinRT.GenericTypeInstantiations
         public static bool EnsureInitialized() => Initialized;
 
         private static bool Initialized { get; } = Init();
+
+        /// <summary>
+        /// WinRT.Runtime calls this instantiation by itself; its elements are enumerated through
+        /// the iterable loaded here.
+        /// </summary>
+        static bool Init()
+        {
+            _ = global::WinRT.GenericTypeInstantiations.Windows_Foundation_Collections_IIterable_1_Windows_Foundation_Collections_IMap_2_String__CoreInterface_PropertyDetails_.EnsureInitialized();
+            return true;
+        }
     }
 
     internal static partial class Windows_Foundation_Collections_IIterator_1_String
@@ -280,6 +418,10 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IIterator: Current 6, HasCurrent 7, MoveNext 8, GetMany 9.
+        private static string get_Current(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<string>(obj, 6);
+        private static uint GetMany(IObjectReference obj, string[] items) => global::ABI.CoreInterface.VtableCall.GetMany(obj, 9, items);
     }
 
     internal static partial class Windows_Foundation_Collections_IIterator_1_Windows_Foundation_Collections_IKeyValuePair_2_String__Windows_Foundation_Collections_IVector_1_String__
@@ -297,6 +439,10 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IIterator: Current 6, HasCurrent 7, MoveNext 8, GetMany 9.
+        private static global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.IList<string>> get_Current(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.IList<string>>>(obj, 6);
+        private static uint GetMany(IObjectReference obj, global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.IList<string>>[] items) => global::ABI.CoreInterface.VtableCall.GetMany(obj, 9, items);
     }
 
     internal static partial class Windows_Foundation_Collections_IMap_2_String__CoreInterface_PropertyDetails
@@ -317,6 +463,13 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IMap: Lookup 6, Size 7, HasKey 8, GetView 9, Insert 10, Remove 11, Clear 12.
+        private static global::CoreInterface.PropertyDetails Lookup(IObjectReference obj, string key) => global::ABI.CoreInterface.VtableCall.Get<string, global::CoreInterface.PropertyDetails>(obj, 6, key);
+        private static bool HasKey(IObjectReference obj, string key) => global::ABI.CoreInterface.VtableCall.GetBool(obj, 8, key);
+        private static global::System.Collections.Generic.IReadOnlyDictionary<string, global::CoreInterface.PropertyDetails> GetView(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.IReadOnlyDictionary<string, global::CoreInterface.PropertyDetails>>(obj, 9);
+        private static bool Insert(IObjectReference obj, string key, global::CoreInterface.PropertyDetails value) => global::ABI.CoreInterface.VtableCall.GetBool(obj, 10, key, value);
+        private static void Remove(IObjectReference obj, string key) => global::ABI.CoreInterface.VtableCall.Invoke(obj, 11, key);
     }
 
     internal static partial class Windows_Foundation_Collections_IIterator_1_Windows_Foundation_Collections_IKeyValuePair_2_String__Windows_Foundation_Collections_IVector_1_Windows_Foundation_Collections_IMap_2_String__CoreInterface_PropertyDetails___
@@ -333,6 +486,10 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IIterator: Current 6, HasCurrent 7, MoveNext 8, GetMany 9.
+        private static global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>>> get_Current(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>>>>(obj, 6);
+        private static uint GetMany(IObjectReference obj, global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>>>[] items) => global::ABI.CoreInterface.VtableCall.GetMany(obj, 9, items);
     }
 
     internal static partial class Windows_Foundation_Collections_IIterator_1_Windows_Foundation_Collections_IKeyValuePair_2_String__String_
@@ -349,6 +506,10 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IIterator: Current 6, HasCurrent 7, MoveNext 8, GetMany 9.
+        private static global::System.Collections.Generic.KeyValuePair<string, string> get_Current(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.KeyValuePair<string, string>>(obj, 6);
+        private static uint GetMany(IObjectReference obj, global::System.Collections.Generic.KeyValuePair<string, string>[] items) => global::ABI.CoreInterface.VtableCall.GetMany(obj, 9, items);
     }
 
     internal static partial class Windows_Foundation_Collections_IKeyValuePair_2_String__Windows_Foundation_Collections_IVector_1_Windows_Foundation_Collections_IMap_2_String__CoreInterface_PropertyDetails__
@@ -366,6 +527,10 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IKeyValuePair: Key 6, Value 7.
+        private static string get_Key(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<string>(obj, 6);
+        private static global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>> get_Value(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.IList<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>>>(obj, 7);
     }
 
     internal static partial class Windows_Foundation_Collections_IKeyValuePair_2_String__String
@@ -382,6 +547,10 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IKeyValuePair: Key 6, Value 7.
+        private static string get_Key(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<string>(obj, 6);
+        private static string get_Value(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<string>(obj, 7);
     }
 
     internal static partial class Windows_Foundation_Collections_IMapView_2_String__CoreInterface_PropertyDetails
@@ -390,6 +559,16 @@ namespace WinRT.GenericTypeInstantiations
         public static bool EnsureInitialized() => Initialized;
 
         private static bool Initialized { get; } = Init();
+
+        /// <summary>
+        /// WinRT.Runtime calls this instantiation by itself; its elements are enumerated through
+        /// the iterable loaded here.
+        /// </summary>
+        static bool Init()
+        {
+            _ = global::WinRT.GenericTypeInstantiations.Windows_Foundation_Collections_IIterable_1_Windows_Foundation_Collections_IKeyValuePair_2_String__CoreInterface_PropertyDetails_.EnsureInitialized();
+            return true;
+        }
     }
 
     internal static partial class Windows_Foundation_Collections_IIterator_1_Windows_Foundation_Collections_IMap_2_String__CoreInterface_PropertyDetails_
@@ -406,6 +585,10 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IIterator: Current 6, HasCurrent 7, MoveNext 8, GetMany 9.
+        private static global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails> get_Current(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>>(obj, 6);
+        private static uint GetMany(IObjectReference obj, global::System.Collections.Generic.IDictionary<string, global::CoreInterface.PropertyDetails>[] items) => global::ABI.CoreInterface.VtableCall.GetMany(obj, 9, items);
     }
 
     internal static partial class Windows_Foundation_Collections_IIterable_1_Windows_Foundation_Collections_IKeyValuePair_2_String__CoreInterface_PropertyDetails_
@@ -422,6 +605,9 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IIterable: First 6.
+        private static global::System.Collections.Generic.IEnumerator<global::System.Collections.Generic.KeyValuePair<string, global::CoreInterface.PropertyDetails>> First(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.IEnumerator<global::System.Collections.Generic.KeyValuePair<string, global::CoreInterface.PropertyDetails>>>(obj, 6);
     }
 
     internal static partial class Windows_Foundation_Collections_IKeyValuePair_2_String__Windows_Foundation_Collections_IVector_1_String_
@@ -438,6 +624,10 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IKeyValuePair: Key 6, Value 7.
+        private static string get_Key(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<string>(obj, 6);
+        private static global::System.Collections.Generic.IList<string> get_Value(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.IList<string>>(obj, 7);
     }
 
     internal static partial class Windows_Foundation_Collections_IIterator_1_Windows_Foundation_Collections_IKeyValuePair_2_String__CoreInterface_PropertyDetails_
@@ -454,6 +644,10 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IIterator: Current 6, HasCurrent 7, MoveNext 8, GetMany 9.
+        private static global::System.Collections.Generic.KeyValuePair<string, global::CoreInterface.PropertyDetails> get_Current(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::System.Collections.Generic.KeyValuePair<string, global::CoreInterface.PropertyDetails>>(obj, 6);
+        private static uint GetMany(IObjectReference obj, global::System.Collections.Generic.KeyValuePair<string, global::CoreInterface.PropertyDetails>[] items) => global::ABI.CoreInterface.VtableCall.GetMany(obj, 9, items);
     }
 
     internal static partial class Windows_Foundation_Collections_IKeyValuePair_2_String__CoreInterface_PropertyDetails
@@ -470,5 +664,9 @@ namespace WinRT.GenericTypeInstantiations
         }
 
         private static bool Initialized { get; } = Init();
+
+        // IKeyValuePair: Key 6, Value 7.
+        private static string get_Key(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<string>(obj, 6);
+        private static global::CoreInterface.PropertyDetails get_Value(IObjectReference obj) => global::ABI.CoreInterface.VtableCall.Get<global::CoreInterface.PropertyDetails>(obj, 7);
     }
 }
