@@ -365,7 +365,7 @@ namespace SnapdragonControl
                 string errorMessage,
                 string errorType
             )
-            = await QPMApiClient.GetLatestReleaseAsync("YOUR_PRODUCT_ID", releaseBranchName, useAuthAPIForApp);
+            = await QPMApiClient.GetLatestReleaseAsync("8c27a76d-bac2-11f0-ae67-064291a33d05", releaseBranchName, useAuthAPIForApp);
 
             if(isSuccess)
             {
@@ -402,7 +402,7 @@ namespace SnapdragonControl
         private async Task GetLatestAppDownloadLinkAsync()
         {
             var useAuthAPIForApp = QPMApiClient.ShouldUseAuthAPIForApp();
-            m_appDownloadURL = await QPMApiClient.GetDownloadUrlAsync("YOUR_PRODUCT_ID", m_appDetails.AvailableAppVersion, useAuthAPIForApp);
+            m_appDownloadURL = await QPMApiClient.GetDownloadUrlAsync("8c27a76d-bac2-11f0-ae67-064291a33d05", m_appDetails.AvailableAppVersion, useAuthAPIForApp);
             if(!string.IsNullOrEmpty(m_appDownloadURL))
             {
                 Logger.Get.Info("Successfully got the app download URL.");

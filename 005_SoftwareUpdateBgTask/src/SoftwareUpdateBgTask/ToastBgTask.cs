@@ -54,7 +54,7 @@ namespace SoftwareUpdateBgTask
                 GetInstalledSoftwareInfo(localSettings);
 
                 // Check if driver updates are supported on this device
-                if (m_snapdragonChipset == QPMApiClient.SnapdragonChipset.SnapdragonXEliteGenericITuning)
+                if (m_snapdragonChipset == QPMApiClient.SnapdragonChipset.Snapdragon_X)
                 {
                     await GetLatestReleaseAsyncUGD();
                     await GetLatestReleaseAsyncNPU();
@@ -185,11 +185,11 @@ namespace SoftwareUpdateBgTask
             // Build the ordered list of driver types to evaluate.
             var driverTypesToQuery = new List<QPMApiClient.DriverType>
             {
-                QPMApiClient.DriverType.Ged
+                QPMApiClient.DriverType.GameReady
             };
             if (includeEarlyRelease)
             {
-                driverTypesToQuery.Add(QPMApiClient.DriverType.GedEarly);
+                driverTypesToQuery.Add(QPMApiClient.DriverType.EarlyRelease);
             }
 
             // Starting from MinValue means the first successful candidate always wins unless its
@@ -269,11 +269,11 @@ namespace SoftwareUpdateBgTask
             // Build the ordered list of driver types to evaluate.
             var driverTypesToQuery = new List<QPMApiClient.NPUDriverType>
             {
-                QPMApiClient.NPUDriverType.Npu
+                QPMApiClient.NPUDriverType.Production
             };
             if (includeEarlyRelease)
             {
-                driverTypesToQuery.Add(QPMApiClient.NPUDriverType.NpuEarly);
+                driverTypesToQuery.Add(QPMApiClient.NPUDriverType.EarlyRelease);
             }
 
             DateTime newestReleaseDate = DateTime.MinValue;
