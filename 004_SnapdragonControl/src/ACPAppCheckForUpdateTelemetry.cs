@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using SnapdragonControl.Events;
-using SnapdragonControl.Models.Manager;
 
 namespace SnapdragonControl
 {
@@ -13,7 +12,7 @@ namespace SnapdragonControl
             // held and are lost.
             Controller.SendTelemetryQueryQPMAvailableAppComplete += (o, e) =>
             {
-                if (PreferencesModel.AnalyticsEnabled)
+                if (Models.Manager.PreferencesModel.AnalyticsEnabled)
                 {
                     // The event args are serialized as the payload.
                     TelemetryHttpBody TelemetryBody = new TelemetryHttpBody(ACPTelemetryEvents.ACPCheckForUpdate, e);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using SnapdragonControl.Events;
-using SnapdragonControl.Models.Manager;
 
 namespace SnapdragonControl
 {
@@ -14,7 +13,7 @@ namespace SnapdragonControl
         /// </summary>
         private void CheckAndSendTelemetryData(GameCover game)
         {
-            if (PreferencesModel.AnalyticsEnabled)
+            if (Models.Manager.PreferencesModel.AnalyticsEnabled)
             {
                 TelemetryHttpBody TelemetryBody = new TelemetryHttpBody(ACPTelemetryEvents.AppProfileCreate, game);
                 var jsonBody = AnalyticsModel.GetSerializedTelemetry(TelemetryBody);
@@ -31,7 +30,7 @@ namespace SnapdragonControl
             {
                 // Before the user answers, games are queued instead of dropped, so their profile
                 // events can go out after consent.
-                if (PreferencesModel.AnalyticsPreferenceAvailable)
+                if (Models.Manager.PreferencesModel.AnalyticsPreferenceAvailable)
                 {
                     CheckAndSendTelemetryData(e.Game);
                 }

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using SnapdragonControl.Events;
-using SnapdragonControl.Models.Manager;
 
 namespace SnapdragonControl
 {
@@ -9,7 +8,7 @@ namespace SnapdragonControl
     {
         private void CheckAndSendTelemetryData(object args)
         {
-            if (PreferencesModel.AnalyticsEnabled)
+            if (Models.Manager.PreferencesModel.AnalyticsEnabled)
             {
                 TelemetryHttpBody TelemetryBody = new TelemetryHttpBody(ACPTelemetryEvents.ACPUpdate, args);
                 var jsonBody = AnalyticsModel.GetSerializedTelemetry(TelemetryBody);
@@ -27,7 +26,7 @@ namespace SnapdragonControl
                 // the outcome.
                 if (!e.IsDownloadComplete)
                 {
-                    CheckAndSendTelemetryData(new AppInstallStatus() { IsInstallSuccess = false });
+                    CheckAndSendTelemetryData(new Events.AppInstallStatus() { IsInstallSuccess = false });
                 }
             };
 

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using SnapdragonControl.Events;
-using SnapdragonControl.Models.Manager;
 
 namespace SnapdragonControl
 {
@@ -21,7 +20,7 @@ namespace SnapdragonControl
         {
             // Nothing resets the flags, so a later event or a second dialog completion passes this
             // check again and posts another launch event.
-            if (GameCoversInitComplete && InstalledDriverVersionAvailable && PackageScanComplete && GameMetadataInitComplete && PreferencesModel.AnalyticsPreferenceAvailable && PreferencesModel.AnalyticsEnabled)
+            if (GameCoversInitComplete && InstalledDriverVersionAvailable && PackageScanComplete && GameMetadataInitComplete && Models.Manager.PreferencesModel.AnalyticsPreferenceAvailable && Models.Manager.PreferencesModel.AnalyticsEnabled)
             {
                 TelemetryHttpBody TelemetryBody = new TelemetryHttpBody(ACPTelemetryEvents.ACPLaunch, null);
                 var jsonBody = AnalyticsModel.GetSerializedTelemetry(TelemetryBody);

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using SnapdragonControl.Events;
-using SnapdragonControl.Models.Manager;
 
 namespace SnapdragonControl
 {
@@ -10,7 +9,7 @@ namespace SnapdragonControl
         private void CheckAndSendTelemetryData()
         {
             // Both checks are needed: AnalyticsEnabled alone does not mean the user has answered.
-            if (PreferencesModel.AnalyticsPreferenceAvailable && PreferencesModel.AnalyticsEnabled)
+            if (Models.Manager.PreferencesModel.AnalyticsPreferenceAvailable && Models.Manager.PreferencesModel.AnalyticsEnabled)
             {
                 TelemetryHttpBody TelemetryBody = new TelemetryHttpBody(ACPTelemetryEvents.ScreenView, null);
                 var jsonBody = AnalyticsModel.GetSerializedTelemetry(TelemetryBody);

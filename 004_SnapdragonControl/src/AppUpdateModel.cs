@@ -2,7 +2,6 @@ using Microsoft.UI.Dispatching;
 
 using Newtonsoft.Json;
 
-using Snapdragon;
 
 using SnapdragonControlUtilities;
 

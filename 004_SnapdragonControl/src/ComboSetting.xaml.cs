@@ -7,7 +7,6 @@ using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.Windows.ApplicationModel.Resources;
 using Newtonsoft.Json;
 using SnapdragonControl.Events;
-using SnapdragonControl.Models.Manager;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -184,7 +183,7 @@ namespace SnapdragonControl
 
             Loaded += (s, e) =>
             {
-                Setting.RequestedTheme = PreferencesModel.Theme;
+                Setting.RequestedTheme = Models.Manager.PreferencesModel.Theme;
                 if (IsFrameRateCap)
                 {
                     if (Type == SettingType.UniversalSetting)
@@ -224,7 +223,7 @@ namespace SnapdragonControl
             // Subscribe to theme change events
             Events.Controller.SendThemeChange += (sender, args) =>
             {
-                Setting.RequestedTheme = PreferencesModel.Theme;
+                Setting.RequestedTheme = Models.Manager.PreferencesModel.Theme;
             };
         }
 

@@ -37,7 +37,7 @@ namespace SnapdragonControl
         {
             CoreBackendWrapper.CoreBackend.RaiseUIEvent += (o, e) =>
             {
-                if (e.type == UIEventType.DisplayInitComplete)
+                if (e.type == UIEventType.DisplayInfoReady)
                 {
                     // The backend event can arrive on another thread. Loading is moved onto the UI
                     // queue so that the PropertyChanged events reach bound controls on the thread

@@ -7,7 +7,6 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Shapes;
 using Newtonsoft.Json.Linq;
 using System.Runtime.InteropServices.WindowsRuntime;
-using Utilities;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 

@@ -154,7 +154,7 @@ namespace SnapdragonControl
             CoreBackendWrapper.CoreBackend.RaiseUIEvent += (object o, CoreInterface.UIEvent e) =>
             {
                 // Listem to driver updates
-                if (e.type == CoreInterface.UIEventType.DRIVERUPDATED)
+                if (e.type == CoreInterface.UIEventType.SystemInfoReady)
                 {
                     foreach (KeyValuePair<string, string> data in CoreBackendWrapper.CoreBackend.GetDriverInfo())
                     {

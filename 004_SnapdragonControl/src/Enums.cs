@@ -25,6 +25,7 @@ namespace SnapdragonControl
         Initiated = 1,
         Downloading = 2,
         Downloaded = 3,
+        NotFound = 4,
     }
 
     public enum AppInstallStatus
@@ -51,6 +52,7 @@ namespace SnapdragonControl
         Initiated = 1,
         Downloading = 2,
         Downloaded = 3,
+        NotFound = 4,
     }
 
     public enum DriverInstallStatus

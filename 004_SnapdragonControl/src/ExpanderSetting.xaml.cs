@@ -7,7 +7,6 @@ using Microsoft.UI.Xaml.Navigation;
 using Microsoft.UI.Xaml.Shapes;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
-using Utilities;
 
 namespace SnapdragonControl
 {

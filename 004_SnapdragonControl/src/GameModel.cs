@@ -8,10 +8,9 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Dispatching;
 using CoreInterface;
-using Events;
+using SnapdragonControl.Events;
 using EvviZa;
 using Newtonsoft.Json;
-using Models.Manager;
 using EvviZa.SupportedGames.Common;
 using Windows.Storage;
 
@@ -76,7 +75,7 @@ namespace SnapdragonControl
             Events.Core.Initialized += (o, e) =>
             {
                 // Retrieve game library
-                string games = PreferencesModel.RetrieveSetting(UserPreferenceModel.UserPreference.Games);
+                string games = Models.Manager.PreferencesModel.RetrieveSetting(UserPreferenceModel.UserPreference.Games);
                 if (!String.IsNullOrEmpty(games))
                 {
                     try
@@ -131,7 +130,7 @@ namespace SnapdragonControl
 
                 // Settings may finish initializing before or after the core. If they finish later,
                 // the GameSettingsInitComplete handler runs the same check then.
-                if (GameSettingsModel.IsInitialized())
+                if (Models.Manager.GameSettingsModel.IsInitialized())
                 {
                     ProcessSupportedGames();
                 }
@@ -165,7 +164,7 @@ namespace SnapdragonControl
                 }
 
                 // Check optimizability for Steam games too
-                if (game != null && GameSettingsModel.IsInitialized())
+                if (game != null && Models.Manager.GameSettingsModel.IsInitialized())
                 {
                     CheckGameOptimizability(game);
                 }
@@ -327,7 +326,7 @@ namespace SnapdragonControl
 
             Events.View.SettingChanged += (o, args) =>
             {
-                if (args.Type == MonitorGroup.GpuSettings)
+                if (args.Type == ComboSetting.SettingType.GameSetting)
                 {
                     if (m_selectedGame != null && m_selectedGame.Settings.ContainsKey(args.Name))
                     {
@@ -435,7 +434,7 @@ namespace SnapdragonControl
                     bool success = false;
                     if (m_selectedGame.GameOptimizationState == GameCover.OptimizationState.Optimized)
                     {
-                        success = GameSettingsModel.RestoreGame(m_selectedGame.Title);
+                        success = Models.Manager.GameSettingsModel.RestoreGame(m_selectedGame.Title);
                         if (success)
                         {
                             m_selectedGame.GameOptimizationState = GameCover.OptimizationState.Optimizable;
@@ -448,7 +447,7 @@ namespace SnapdragonControl
                     }
                     else
                     {
-                        success = GameSettingsModel.OptimizeGame(m_selectedGame.Title);
+                        success = Models.Manager.GameSettingsModel.OptimizeGame(m_selectedGame.Title);
                         if (success)
                         {
                             m_selectedGame.GameOptimizationState = GameCover.OptimizationState.Optimized;
@@ -462,9 +461,9 @@ namespace SnapdragonControl
                     
                     if (success)
                     {
-                        GameSettingsModel.RefreshOptimizedSettingsForGame(m_selectedGame.Title);
+                        Models.Manager.GameSettingsModel.RefreshOptimizedSettingsForGame(m_selectedGame.Title);
                     
-                        var optimizedSettings = GameSettingsModel.GetOptimizedSettingsForGame(m_selectedGame.Title);
+                        var optimizedSettings = Models.Manager.GameSettingsModel.GetOptimizedSettingsForGame(m_selectedGame.Title);
                         if (optimizedSettings != null)
                         {
                             foreach (var setting in m_selectedGame.OptimizedSettings)
@@ -767,7 +766,7 @@ namespace SnapdragonControl
         // Save config for specific game
         private void SaveModifiedGames(GameCover game)
         {
-            if (!GPUSettingsModel.SelectedGameSettingsChanged())
+            if (!Models.Manager.GPUSettingsModel.SelectedGameSettingsChanged())
             {
                 RecordGames();
                 Events.Controller.ProfileCheckComplete?.Invoke(this, new ProfileCheckCompleteArgs { Success = true });
@@ -777,7 +776,7 @@ namespace SnapdragonControl
             game.TimeLastModified = DateTime.Now;
             // The backend result comes back later through CoreBackend_RaiseUIEvent as
             // ProfileCheckComplete.
-            CoreBackendWrapper.CoreBackend.CreateAppProfile(game.ConvertToAppProfile(), overwrite: true);
+            CoreBackendWrapper.CoreBackend.CreateAppProfile(game.ConvertToAppProfile(), doCreate: true);
             RecordGames();
 
             Events.Controller.SendGameProfileTelemetry?.Invoke(this, new GameArgs()
@@ -794,7 +793,7 @@ namespace SnapdragonControl
             // whole list as JSON.
             Events.Controller.InvalidateSettings?.Invoke(this, new InvalidateSettingsArgs { Clear = false });
             string games = JsonConvert.SerializeObject(GameCovers);
-            PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.Games, games);
+            Models.Manager.PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.Games, games);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -815,7 +814,7 @@ namespace SnapdragonControl
         {
             Globals.mainThreadQueue.TryEnqueue(() =>
             {
-                if (uiEvent.type == UIEventType.CreateAppProfileResult)
+                if (uiEvent.type == UIEventType.CreateAppProfileComplete)
                 {
                     Events.Controller.ProfileCheckComplete?.Invoke(this, new ProfileCheckCompleteArgs
                     {
@@ -829,7 +828,7 @@ namespace SnapdragonControl
                         WriteAppProfileFile(uiEvent.appName);
                     }
                 }
-                else if (uiEvent.type == UIEventType.DelAppProfileResult)
+                else if (uiEvent.type == UIEventType.DeleteAppProfileComplete)
                 {
                     Events.Controller.ProfileCheckComplete?.Invoke(this, new ProfileCheckCompleteArgs
                     {
@@ -841,7 +840,7 @@ namespace SnapdragonControl
 
         private void ProcessSupportedGames()
         {
-            var supportedGames = GameSettingsModel.GetSupportedGames();
+            var supportedGames = Models.Manager.GameSettingsModel.GetSupportedGames();
 
             foreach (var gameName in supportedGames)
             {
@@ -859,11 +858,11 @@ namespace SnapdragonControl
         /// </summary>
         private void RefreshSelectedGameOptimizationSettings(string source)
         {
-            if (m_selectedGame != null && m_selectedGame.IsOptimizable && GameSettingsModel.IsInitialized())
+            if (m_selectedGame != null && m_selectedGame.IsOptimizable && Models.Manager.GameSettingsModel.IsInitialized())
             {
-                GameSettingsModel.RefreshOptimizedSettingsForGame(m_selectedGame.Title);
+                Models.Manager.GameSettingsModel.RefreshOptimizedSettingsForGame(m_selectedGame.Title);
                 
-                var refreshedOptimizedSettings = GameSettingsModel.GetOptimizedSettingsForGame(m_selectedGame.Title);
+                var refreshedOptimizedSettings = Models.Manager.GameSettingsModel.GetOptimizedSettingsForGame(m_selectedGame.Title);
                 if (refreshedOptimizedSettings != null)
                 {
                     m_selectedGame.ConfigFileExists = refreshedOptimizedSettings.ConfigFileExists;
@@ -915,7 +914,7 @@ namespace SnapdragonControl
                 return;
             }
 
-            if (!GameSettingsModel.IsInitialized())
+            if (!Models.Manager.GameSettingsModel.IsInitialized())
             {
                 Logger.Get.Warning("CheckGameOptimizability: GameSettingsModel not initialized for game '" + gameCover.Title + "'");
                 return;
@@ -927,10 +926,10 @@ namespace SnapdragonControl
                 return;
             }
 
-            var supportedGames = GameSettingsModel.GetSupportedGames();
+            var supportedGames = Models.Manager.GameSettingsModel.GetSupportedGames();
             if (supportedGames.Contains(gameCover.Title))
             {
-                var optimizedSettings = GameSettingsModel.GetOptimizedSettingsForGame(gameCover.Title);
+                var optimizedSettings = Models.Manager.GameSettingsModel.GetOptimizedSettingsForGame(gameCover.Title);
                 if (optimizedSettings != null)
                 {
                     gameCover.ConfigFileExists = optimizedSettings.ConfigFileExists;
@@ -1054,7 +1053,7 @@ namespace SnapdragonControl
                 if (hasUniversalSettings)
                 {
                     var profile = gameCover.ConvertToAppProfile();
-                    CoreBackendWrapper.CoreBackend.CreateAppProfile(profile, overwrite: true);
+                    CoreBackendWrapper.CoreBackend.CreateAppProfile(profile, doCreate: true);
                 }
             }
         }

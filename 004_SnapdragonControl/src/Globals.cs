@@ -18,6 +18,10 @@ namespace SnapdragonControl
         /// A Steam app id is appended directly after the trailing space to form the key path.
         /// </summary>
         public const string steamUninstallBaseRegPath = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\Steam App ";
+        /// <summary>
+        /// The chipset whose NPU driver updates the app handles.
+        /// </summary>
+        public const SnapdragonControlUtilities.QPMApiClient.SnapdragonChipset SC_CHIPSET_SC8380_24_XP = SnapdragonControlUtilities.QPMApiClient.SnapdragonChipset.Snapdragon_X;
 
         public enum ColorThemeEnum
         {
@@ -30,5 +34,23 @@ namespace SnapdragonControl
     public interface IQueue
     {
         bool TryEnqueue(DispatcherQueueHandler callback);
+        bool TryEnqueue(DispatcherQueuePriority priority, DispatcherQueueHandler callback);
+    }
+
+    /// <summary>
+    /// The UI thread's DispatcherQueue as an IQueue.
+    /// </summary>
+    public class MainThreadQueue : IQueue
+    {
+        private readonly DispatcherQueue m_queue;
+
+        public MainThreadQueue(DispatcherQueue queue)
+        {
+            m_queue = queue;
+        }
+
+        public bool TryEnqueue(DispatcherQueueHandler callback) => m_queue.TryEnqueue(callback);
+
+        public bool TryEnqueue(DispatcherQueuePriority priority, DispatcherQueueHandler callback) => m_queue.TryEnqueue(priority, callback);
     }
 }

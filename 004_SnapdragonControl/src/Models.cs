@@ -93,7 +93,7 @@ namespace SnapdragonControl
             // multicast handlers run in subscription order.
             GameSettingsModel = new GameSettingsModel();  // Initialize EvviZa integration
             GameModel = new GameModel(uiComponentInitialize);
-            SystemInfoModel = new SystemInfoModel(initializeDisplayDriverInterface: true);
+            SystemInfoModel = new SystemInfoModel(updateLocalSettings: true);
             PackageModel = new PackageModel();
             DriverUpdateModel = new DriverUpdateModel(driverDownloadFolderName, uiComponentInitialize);
             NPUDriverUpdateModel = new NPUDriverUpdateModel("SnapdragonDrivers", true);

@@ -185,10 +185,10 @@ namespace SnapdragonControl
 
             CoreBackendWrapper.CoreBackend.RaiseUIEvent += ((object o, UIEvent e) =>
             {
-                if (e.type == UIEventType.DriverInfoChanged)
+                if (e.type == UIEventType.SystemInfoReady)
                 {
                     // Update installed driver version/date info
-                    Dictionary<string, string> driverInfo = CoreBackendWrapper.CoreBackend.GetDriverInfo();
+                    IDictionary<string, string> driverInfo = CoreBackendWrapper.CoreBackend.GetDriverInfo();
 
                     foreach (KeyValuePair<string, string> item in driverInfo)
                     {

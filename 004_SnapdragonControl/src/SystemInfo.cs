@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Windows.Graphics.Printing;
-using static SnapdragonControl.Routes;
 using Windows.UI;
 using CoreInterface;
 using Microsoft.UI.Dispatching;
@@ -149,7 +148,7 @@ namespace SnapdragonControl
                 // the UI, so they are changed only on the main thread queue.
                 Globals.mainThreadQueue.TryEnqueue(() =>
                 {
-                    if (e.type == UIEventType.EVENT_OPEN_CL_APP)
+                    if (e.type == UIEventType.SystemInfoReady)
                     {
                         // Clears the API lists so a repeated EVENT_OPEN_CL_APP does not add
                         // duplicates. The per-category dictionaries are replaced inside

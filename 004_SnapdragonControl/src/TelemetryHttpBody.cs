@@ -1,7 +1,6 @@
 using Microsoft.Windows.AppLifecycle;
 using Microsoft.Win32;
 using Microsoft.Windows.Storage.Pickers;
-using Microsoft.WindowsAppSDK.Runtime.Packages;
 using Microsoft.Windows.AppNotifications;
 using Microsoft.UI;
 using Microsoft.UI.Input;
@@ -22,9 +21,7 @@ using System.Security.Cryptography;
 using static System.Net.Mime.MediaTypeNames;
 using Application = Microsoft.UI.Xaml.Application;
 using Windows.Media.Capture;
-using Model;
 using System.Text.Json;
-using Models;
 using static System.Collections.Specialized.BitVector32;
 using System.Text.Json.Serialization;
 

@@ -51,3 +51,18 @@ namespace SnapdragonControl
         }
     }
 }
+
+namespace SnapdragonControl
+{
+    /// <summary>
+    /// The side of a callout that points at its screen element.
+    /// </summary>
+    public enum CalloutPointerDirection
+    {
+        None,
+        Left,
+        Top,
+        Right,
+        Bottom,
+    }
+}

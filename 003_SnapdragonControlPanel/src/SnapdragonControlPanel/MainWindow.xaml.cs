@@ -18,9 +18,6 @@ using WinRT.Interop;
 using SnapdragonControl;
 using SnapdragonControl.Events;
 using Windows.Storage;
-using SnapdragonControl.Models.Manager;
-using SnapdragonControl.DatabaseModels;
-using SnapdragonControl.Models.Background;
 using Microsoft.Windows.AppLifecycle;
 using Microsoft.UI.Dispatching;
 using System.Runtime.InteropServices.WindowsRuntime;
@@ -51,7 +48,7 @@ namespace SnapdragonControlPanel
             // then the sender's. If neither has one, the message is only logged.
             Controller.ShowMessageDialog += async (o, e) =>
             {
-                MessageDialog.RequestedTheme = PreferencesModel.Theme;
+                MessageDialog.RequestedTheme = Models.Manager.PreferencesModel.Theme;
                 MessageDialogContent.Text = e.Content;
                 var xRoot = Content?.XamlRoot;
                 if (xRoot == null && o is FrameworkElement elem)
@@ -70,7 +67,7 @@ namespace SnapdragonControlPanel
             };
             View.ShowEULADialog += async (o, e) =>
             {
-                var isEULAAccepted = PreferencesModel.RetrieveSetting(UserPreferenceModel.UserPreference.EULA_ACCEPTED);
+                var isEULAAccepted = Models.Manager.PreferencesModel.RetrieveSetting(UserPreferenceModel.UserPreference.UserAcceptedEULA);
                 // A missing, empty or "False" setting all count as not yet accepted. Any other
                 // stored value skips the dialog.
                 if (string.IsNullOrEmpty(isEULAAccepted) || isEULAAccepted == "False")
@@ -80,29 +77,29 @@ namespace SnapdragonControlPanel
                     var result = await EULADialog.ShowAsync();
                     if (result == ContentDialogResult.Primary)
                     {
-                        PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.EULA_ACCEPTED, "True");
+                        Models.Manager.PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.UserAcceptedEULA, "True");
                     }
                     else
                     {
-                        PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.EULA_ACCEPTED, "False");
+                        Models.Manager.PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.UserAcceptedEULA, "False");
                         // Declining records "False" and exits, so the dialog shows again on the
                         // next start.
                         Application.Current.Exit();
                     }
                 }
-                PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.ANALYTICS, string.Empty);
+                Models.Manager.PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.UserAcceptedAnalytics, string.Empty);
                 View.AnalyticsDialogComplete?.Invoke(this, new EventArgs());
             };
 
             View.ShowAnalyticsDialog += async (o, e) =>
             {
-                if (PreferencesModel.AnalyticsPreferenceAvailable == false)
+                if (Models.Manager.PreferencesModel.AnalyticsPreferenceAvailable == false)
                 {
                     AnalyticsDialog.XamlRoot = Content.XamlRoot;
                     var result = await AnalyticsDialog.ShowAsync();
                     // The Primary button is labelled "No" in the markup, so Primary stores NO and
                     // closing stores YES.
-                    PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.ANALYTICS, result == ContentDialogResult.Primary ? Strings.NO : Strings.YES);
+                    Models.Manager.PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.UserAcceptedAnalytics, result == ContentDialogResult.Primary ? Strings.NO : Strings.YES);
                     // The completion event is raised on a thread-pool thread, so subscribers must
                     // marshal to the UI thread themselves.
                     Task.Run(() =>
@@ -189,11 +186,11 @@ namespace SnapdragonControlPanel
 
             // The cast relies on the window content being a FrameworkElement, which the root Grid
             // is.
-            Controller.SendThemeChange += (s, e) => { ((FrameworkElement)Content).RequestedTheme = PreferencesModel.Theme; };
+            Controller.SendThemeChange += (s, e) => { ((FrameworkElement)Content).RequestedTheme = Models.Manager.PreferencesModel.Theme; };
 
             Controller.DisplaySettingsInitComplete += (o, e) =>
             {
-                if (DisplaySettingsModel.IsDisplaySupported)
+                if (Models.Manager.DisplaySettingsModel.IsDisplaySupported)
                 {
                     // The item is changed through the dispatcher queue so this handler can be
                     // raised from any thread.
@@ -259,7 +256,7 @@ namespace SnapdragonControlPanel
             // when the window opens.
             UpdateNavigationLock();
 
-            var isNavBarExpanded = PreferencesModel.RetrieveSetting(UserPreferenceModel.UserPreference.NAVBAR_EXPANDED);
+            var isNavBarExpanded = Models.Manager.PreferencesModel.RetrieveSetting(UserPreferenceModel.UserPreference.NavigationPaneExpanded);
             // Only an explicit "False" collapses the pane. A missing setting keeps the expanded
             // Left mode set in the markup.
             if (!string.IsNullOrEmpty(isNavBarExpanded) && (isNavBarExpanded == "False"))
@@ -269,7 +266,7 @@ namespace SnapdragonControlPanel
 
             // The subject is escaped for use in a mail query string. It is empty until this last
             // constructor step runs.
-            EmailSubject = System.Uri.EscapeDataString("Snapdragon Control Panel " + AppUpdateModel.GetInstalledAppVersion() + " Feedback");
+            EmailSubject = System.Uri.EscapeDataString("Snapdragon Control Panel " + Models.Manager.AppUpdateModel.GetInstalledAppVersion() + " Feedback");
         }
 
         public string GetAppTitleFromSystem()
@@ -279,7 +276,7 @@ namespace SnapdragonControlPanel
 
         private static bool IsUpdateInProgress()
         {
-            return DriverUpdateModel.IsUpdateInProgress || NPUDriverUpdateModel.IsUpdateInProgress || AppUpdateModel.IsUpdateInProgress;
+            return Models.Manager.DriverUpdateModel.IsUpdateInProgress || Models.Manager.NPUDriverUpdateModel.IsUpdateInProgress || Models.Manager.AppUpdateModel.IsUpdateInProgress;
         }
 
         private void UpdateNavigationLock()
@@ -322,13 +319,13 @@ namespace SnapdragonControlPanel
                     // selected again.
                     NavigationViewControl.SelectedItem = selectedMenuItem;
                     SetNavigationPaneState(true);
-                    PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.NAVBAR_EXPANDED, "True");
+                    Models.Manager.PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.NavigationPaneExpanded, "True");
                 }
                 else if (e.InvokedItemContainer.Content.ToString() == Strings.COLLAPSE)
                 {
                     NavigationViewControl.SelectedItem = selectedMenuItem;
                     SetNavigationPaneState(false);
-                    PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.NAVBAR_EXPANDED, "False");
+                    Models.Manager.PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.NavigationPaneExpanded, "False");
                 }
                 else if (e.InvokedItemContainer.Content.ToString() == Strings.GETHELP)
                 {
@@ -417,9 +414,9 @@ namespace SnapdragonControlPanel
         {
             // One per source, so the badge shows at most 3.
             var updateCount =
-                (DriverUpdateModel.DriverUpdateAvailable ? 1 : 0) +
-                (AppUpdateModel.AppUpdateAvailable ? 1 : 0) +
-                (NPUDriverUpdateModel.DriverUpdateAvailable ? 1 : 0);
+                (Models.Manager.DriverUpdateModel.DriverUpdateAvailable ? 1 : 0) +
+                (Models.Manager.AppUpdateModel.AppUpdateAvailable ? 1 : 0) +
+                (Models.Manager.NPUDriverUpdateModel.DriverUpdateAvailable ? 1 : 0);
 
             if (updateCount > 0)
             {
