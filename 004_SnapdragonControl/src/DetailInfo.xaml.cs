@@ -18,8 +18,8 @@ namespace SnapdragonControl
 {
     public sealed partial class DetailInfo : UserControl
     {
-        DependencyProperty TitleProp = DependencyProperty.Register("Title", typeof(string), typeof(PriorityInfo), new PropertyMetadata(string.Empty));
-        DependencyProperty SourceProp = DependencyProperty.Register("Source", typeof(ObservableCollection<SystemInfo>), typeof(PriorityInfo), new PropertyMetadata(new ObservableCollection<SystemInfo>()));
+        static readonly DependencyProperty TitleProp = DependencyProperty.Register("Title", typeof(string), typeof(DetailInfo), new PropertyMetadata(string.Empty));
+        static readonly DependencyProperty SourceProp = DependencyProperty.Register("Source", typeof(ObservableCollection<SystemInfo>), typeof(DetailInfo), new PropertyMetadata(new ObservableCollection<SystemInfo>()));
 
         public DetailInfo()
         {

@@ -125,9 +125,14 @@ namespace SnapdragonControl.Events
         public bool Clear { get; set; }
     }
 
+    /// <summary>
+    /// The result of a profile operation. AppName is the profile's app name as the core reports
+    /// it, or null for a result that does not come from the core.
+    /// </summary>
     public class ProfileCheckCompleteArgs : EventArgs
     {
         public bool Success { get; set; }
+        public string AppName { get; set; }
     }
 
     public class ShowMessageDialogArgs : EventArgs

@@ -153,7 +153,7 @@ namespace SnapdragonControl
                     // if no game cover found, Steam game not in library
                     if (!m_gamesProfileRequestList.Contains(e.AppID))
                     {
-                        BaseApp steamApp = PackageModel.GetAppForSteamGame(e.AppID);
+                        BaseApp steamApp = Models.Manager.PackageModel.GetAppForSteamGame(e.AppID);
                         if (steamApp != null)
                         {
                             m_gamesProfileRequestList.Add(e.AppID);
@@ -218,7 +218,7 @@ namespace SnapdragonControl
                     if (e.ShowGame && Library.Contains(e.Game))
                     {
                         m_selectedGame = gamesFound.First();
-                        Events.Controller.SelectGameInLibrary.Invoke(this, new SelectGameArgs { Index = Library.IndexOf(m_selectedGame) });
+                        Events.Controller.SelectGameInLibrary?.Invoke(this, new SelectGameArgs { Index = Library.IndexOf(m_selectedGame) });
                     }
 
                     return;
@@ -228,6 +228,10 @@ namespace SnapdragonControl
                 EventHandler<ProfileCheckCompleteArgs> onAddProfileChecked = null;
                 onAddProfileChecked = (sender, args) =>
                 {
+                    if (!e.Game.IsProfileOf(args.AppName))
+                    {
+                        return;
+                    }
                     Events.Controller.ProfileCheckComplete -= onAddProfileChecked;
                     if (!args.Success)
                     {
@@ -259,9 +263,7 @@ namespace SnapdragonControl
                             m_selectedGame = e.Game;
 
                             Events.Controller.InvalidateSettings?.Invoke(this, new InvalidateSettingsArgs { Clear = false });
-                            // The args carry the default Index. Invoke runs without a null check,
-                            // so it throws if nothing has subscribed.
-                            Events.Controller.SelectGameInLibrary.Invoke(this, new SelectGameArgs { });
+                            Events.Controller.SelectGameInLibrary?.Invoke(this, new SelectGameArgs { Index = Library.IndexOf(e.Game) });
                         }
                     }
 
@@ -284,6 +286,10 @@ namespace SnapdragonControl
                 EventHandler<ProfileCheckCompleteArgs> onRemoveProfileChecked = null;
                 onRemoveProfileChecked = (sender, args) =>
                 {
+                    if (!e.Game.IsProfileOf(args.AppName))
+                    {
+                        return;
+                    }
                     Events.Controller.ProfileCheckComplete -= onRemoveProfileChecked;
                     if (!args.Success)
                     {
@@ -700,11 +706,15 @@ namespace SnapdragonControl
 
 
         /// <summary>
-        /// Runs once after the pre-launch save. It unsubscribes first so later profile results from
-        /// other operations do not start the game again.
+        /// Runs once after the pre-launch save: it waits for the selected game's result, then
+        /// unsubscribes, so profile results of other operations do not start the game.
         /// </summary>
         private void LaunchCheckComplete(object o, ProfileCheckCompleteArgs e)
         {
+            if (!SelectedGame.IsProfileOf(e.AppName))
+            {
+                return;
+            }
             Events.Controller.ProfileCheckComplete -= LaunchCheckComplete;
 
             if (!e.Success)
@@ -727,7 +737,7 @@ namespace SnapdragonControl
                     launchProcess.StartInfo.FileName = "powershell.exe";
                     // Single quotes are doubled so the package string stays inside the PowerShell
                     // single-quoted literal.
-                    launchProcess.StartInfo.Arguments = "Start-Process shell:$('AppsFolder\\" + PackageModel.GetPackageStringForLaunch(SelectedGame.Title)?.Replace("'", "''") + "!App')";
+                    launchProcess.StartInfo.Arguments = "Start-Process shell:$('AppsFolder\\" + Models.Manager.PackageModel.GetPackageStringForLaunch(SelectedGame.Title)?.Replace("'", "''") + "!App')";
                 }
                 else if (SelectedGame.IsSteam)
                 {
@@ -818,7 +828,8 @@ namespace SnapdragonControl
                 {
                     Events.Controller.ProfileCheckComplete?.Invoke(this, new ProfileCheckCompleteArgs
                     {
-                        Success = uiEvent.success
+                        Success = uiEvent.success,
+                        AppName = uiEvent.appName
                     });
 
                     if (uiEvent.success)
@@ -832,7 +843,8 @@ namespace SnapdragonControl
                 {
                     Events.Controller.ProfileCheckComplete?.Invoke(this, new ProfileCheckCompleteArgs
                     {
-                        Success = uiEvent.success
+                        Success = uiEvent.success,
+                        AppName = uiEvent.appName
                     });
                 }
             });
@@ -938,10 +950,6 @@ namespace SnapdragonControl
                     if (!string.IsNullOrEmpty(optimizedSettings.OptimizationDetails))
                     {
                         gameCover.OptimizationDetails = optimizedSettings.OptimizationDetails;
-                        // These notifications come from the model, not from the cover, so bindings
-                        // on the cover itself do not get them.
-                        RaisePropertyChanged("OptimizationDetails");
-                        RaisePropertyChanged("OptimizationDetailsVisibility");
                     }
                     
                     if (gameCover.ConfigFileExists)
@@ -981,11 +989,6 @@ namespace SnapdragonControl
                         // OptimizationDetails already set above
                         Logger.Get.Info("CheckGameOptimizability: Config file not found for '" + gameCover.Title + "'");
                     }
-                    
-                    RaisePropertyChanged("gameCover");
-                    
-                    RaisePropertyChanged("ShowConfigMissingMessage");
-                    RaisePropertyChanged("ShowSettingsList");
                 }
             }
             else

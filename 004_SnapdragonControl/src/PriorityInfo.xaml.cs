@@ -7,8 +7,8 @@ public sealed partial class PriorityInfo : UserControl
 {
 	/* Client Properties */
 
-	DependencyProperty TitleProp = DependencyProperty.Register("Title", typeof(string), typeof(PriorityInfo), new PropertyMetadata(""));
-	DependencyProperty SourceProp = DependencyProperty.Register("Source", typeof(ObservableCollection<SystemInfo>), typeof(PriorityInfo), new PropertyMetadata(new ObservableCollection<SystemInfo>()));
+	static readonly DependencyProperty TitleProp = DependencyProperty.Register("Title", typeof(string), typeof(PriorityInfo), new PropertyMetadata(""));
+	static readonly DependencyProperty SourceProp = DependencyProperty.Register("Source", typeof(ObservableCollection<SystemInfo>), typeof(PriorityInfo), new PropertyMetadata(new ObservableCollection<SystemInfo>()));
 
     public string Title
     {

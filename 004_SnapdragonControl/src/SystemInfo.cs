@@ -137,6 +137,11 @@ namespace SnapdragonControl
 
         private readonly Dictionary<string, ObservableCollection<SystemInfo>> m_systemInfo = [];
         private readonly Dictionary<string, ObservableCollection<SystemInfo>> m_priorityInfo = [];
+
+        /// <summary>
+        /// The categories of the system info, such as CPU and GPU, in the order the core sent them.
+        /// </summary>
+        public IReadOnlyCollection<string> Categories => m_systemInfo.Keys;
         private bool m_updateLocalSettings;
 
         public SystemInfoModel(bool updateLocalSettings = true)
