@@ -19,7 +19,7 @@ namespace SnapdragonControl
             if (Enum.TryParse(typeof(Microsoft.UI.Xaml.ApplicationTheme), selectedTheme, out var parsedTheme))
             {
                 // This works because GetNames lists names in value order and the values run 0, 1.
-                ThemeCombo.SelectedIndex = (int)parsedTheme;
+                ThemeCombo.Current = (int)parsedTheme;
             }
         }
     }

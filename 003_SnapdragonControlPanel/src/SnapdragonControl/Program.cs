@@ -67,6 +67,12 @@ namespace SnapdragonControl
         private static void OnActivated(object? sender, Microsoft.Windows.AppLifecycle.AppActivationArguments args)
         {
             var kind = args.Kind;
+            // A click on an update toast while the app runs: the window shows the updates, on its
+            // own thread.
+            if (kind == ExtendedActivationKind.ToastNotification)
+            {
+                Globals.mainThreadQueue?.TryEnqueue(() => Events.View.ToastNotificationClicked?.Invoke(null, EventArgs.Empty));
+            }
         }
     }
 }

@@ -87,7 +87,6 @@ namespace SnapdragonControlPanel
                         Application.Current.Exit();
                     }
                 }
-                Models.Manager.PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.UserAcceptedAnalytics, string.Empty);
                 View.AnalyticsDialogComplete?.Invoke(this, new EventArgs());
             };
 
