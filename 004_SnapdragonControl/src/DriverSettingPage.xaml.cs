@@ -87,8 +87,9 @@ namespace SnapdragonControl
 					Models.Manager.GameModel.SelectedGame.ResetSettingsToUniversal();
                 else if (text == Strings.SETTINGS_RESET_APP_DEFAULT)
 					Models.Manager.GameModel.SelectedGame.ResetSettingsToAppDefault();
-                // Raised after either reset, with Clear set.
-                Events.Controller.InvalidateSettings?.Invoke(this, new Events.InvalidateSettingsArgs() { Clear = true });
+                // Raised after either reset. The rows are rebuilt while the saved snapshot stays, so
+                // the reset counts as a change and is sent when the game is saved.
+                Events.Controller.UpdateSettings?.Invoke(this, EventArgs.Empty);
 			}
 		}
 	}

@@ -199,7 +199,8 @@ namespace SnapdragonControl
         public string GetAppId() => IsSteam ? AppLocation.Substring(SteamLaunchPrefix.Length).Trim('/') : "";
 
         /// <summary>
-        /// Gives a new library entry its profile: every setting follows the universal settings.
+        /// Gives a new library entry its profile, where every setting follows the universal
+        /// settings, and a Steam game's header image when its metadata is in.
         /// </summary>
         public void Initialize()
         {
@@ -209,6 +210,10 @@ namespace SnapdragonControl
             }
             TimeProfileCreated = DateTime.Now;
             TimeLastModified = DateTime.Now;
+            if (m_initializeIcons && IsSteam && Models.Manager.GameMetadataModel.GameHeaderImagePath.TryGetValue(GetAppId(), out var headerImage))
+            {
+                UpdateIcon(headerImage);
+            }
         }
 
         public void Touch()

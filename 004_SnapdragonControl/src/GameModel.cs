@@ -182,6 +182,12 @@ namespace SnapdragonControl
                 if (e.Game == null)
                 {
                     Events.Controller.ShowGameDetailPage?.Invoke(this, new VisibleArgs { Vis = Visibility.Collapsed });
+                    // The detail page's LeavePage comes after the posted navigation, when no game
+                    // is selected any more, so the game is saved here.
+                    if (m_selectedGame != null)
+                    {
+                        SaveModifiedGames(m_selectedGame);
+                    }
                     m_selectedGame = null;
                     RaisePropertyChanged("SelectedGame");
                 }
@@ -779,6 +785,7 @@ namespace SnapdragonControl
             if (!Models.Manager.GPUSettingsModel.SelectedGameSettingsChanged())
             {
                 RecordGames();
+                Events.Controller.InvalidateSettings?.Invoke(this, new InvalidateSettingsArgs { Clear = false });
                 Events.Controller.ProfileCheckComplete?.Invoke(this, new ProfileCheckCompleteArgs { Success = true });
                 return;
             }
@@ -788,6 +795,8 @@ namespace SnapdragonControl
             // ProfileCheckComplete.
             CoreBackendWrapper.CoreBackend.CreateAppProfile(game.ConvertToAppProfile(), doCreate: true);
             RecordGames();
+            // The saved game's settings become the snapshot that later changes are compared with.
+            Events.Controller.InvalidateSettings?.Invoke(this, new InvalidateSettingsArgs { Clear = false });
 
             Events.Controller.SendGameProfileTelemetry?.Invoke(this, new GameArgs()
             {
@@ -799,9 +808,7 @@ namespace SnapdragonControl
 
         private void RecordGames()
         {
-            // Settings views are invalidated before the library is saved. Each call writes the
-            // whole list as JSON.
-            Events.Controller.InvalidateSettings?.Invoke(this, new InvalidateSettingsArgs { Clear = false });
+            // Each call writes the whole list as JSON.
             string games = JsonConvert.SerializeObject(GameCovers);
             Models.Manager.PreferencesModel.RecordSetting(UserPreferenceModel.UserPreference.Games, games);
         }
