@@ -706,6 +706,7 @@ namespace SnapdragonControl
                     WorkingDirectory = Path.GetDirectoryName(installExe),
                     FileName = installExe,
                     Arguments = " /install",
+                    UseShellExecute = true, // the verb is only honoured through the shell
                     Verb = "runas" // require admin privileges
                 };
                 

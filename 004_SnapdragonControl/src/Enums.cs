@@ -25,7 +25,8 @@ namespace SnapdragonControl
         Initiated = 1,
         Downloading = 2,
         Downloaded = 3,
-        NotFound = 4,
+        // The page's name for a new version that is not downloaded yet.
+        NotFound = None,
     }
 
     public enum AppInstallStatus
@@ -52,7 +53,8 @@ namespace SnapdragonControl
         Initiated = 1,
         Downloading = 2,
         Downloaded = 3,
-        NotFound = 4,
+        // The page's name for a new version that is not downloaded yet.
+        NotFound = None,
     }
 
     public enum DriverInstallStatus

@@ -660,6 +660,7 @@ namespace SnapdragonControl
                     WorkingDirectory = Path.GetDirectoryName(appPath),
                     FileName = appPath,
                     Arguments = " /install",
+                    UseShellExecute = true, // the verb is only honoured through the shell
                     Verb = "runas", //must be the run as admin
                 };
 

@@ -1,7 +1,8 @@
 // Stand-in for the release server that the update client (QPMApiClient) asks: it cannot be had.
 // It serves, from the sample releases in releases/, each product's releases, the newest release of
-// a product on a branch, a release's download address, and the release's package: the files of
-// releases/<product id>/<version>/, zipped. releases/<product id>.json lists a product's releases.
+// a product on a branch, a release's download address, and the release's package: the folder
+// releases/<product id>/<version>/ zipped with that folder at the root of the zip.
+// releases/<product id>.json lists a product's releases.
 // It listens on this machine only (http://127.0.0.1:5180 unless --urls says otherwise).
 using System.IO.Compression;
 using System.Text.Json;
@@ -59,7 +60,7 @@ app.MapGet("/files/{productId}/{version}.zip", (string productId, string version
         return Results.NotFound();
     }
     var package = new MemoryStream();
-    ZipFile.CreateFromDirectory(folder, package);
+    ZipFile.CreateFromDirectory(folder, package, CompressionLevel.Optimal, includeBaseDirectory: true);
     return Results.File(package.ToArray(), "application/zip", version + ".zip");
 });
 

@@ -39,7 +39,7 @@ namespace SnapdragonControlUtilities
         public const string ServerSetting = "SNAPDRAGON_RELEASE_SERVER";
         public const string DefaultServer = "http://127.0.0.1:5180/";
 
-        private const string ReleaseBranch = "release";
+        private const string ReleaseBranch = "production";
 
         private static readonly HttpClient s_http = new();
 

@@ -15,6 +15,9 @@ namespace SnapdragonControl
         [global::System.Runtime.InteropServices.DllImport("user32.dll")]
         private static extern bool SetForegroundWindow(IntPtr hWnd);
 
+        [global::System.Runtime.InteropServices.DllImport("ole32.dll")]
+        private static extern uint CoWaitForMultipleObjects(uint dwFlags, uint dwMilliseconds, ulong nHandles, IntPtr[] pHandles, out uint dwIndex);
+
         [global::System.STAThreadAttribute]
         static int Main(string[] args)
         {
@@ -50,11 +53,13 @@ namespace SnapdragonControl
 
             if (!key.IsCurrent)
             {
-                // Another process owns the key: bring its main window forward and return false so
-                // Main exits without starting the UI.
+                // Another process owns the key: bring its main window forward, hand it this
+                // activation (such as a toast click) and return false so Main exits without
+                // starting the UI.
                 var process = System.Diagnostics.Process.GetProcessById((int)key.ProcessId);
                 ShowWindow(process.MainWindowHandle, 9);
                 SetForegroundWindow(process.MainWindowHandle);
+                RedirectActivationTo(activationArgs, key);
                 return false;
             }
             else
@@ -62,6 +67,27 @@ namespace SnapdragonControl
                 key.Activated += OnActivated;
                 return true;
             }
+        }
+
+        /// <summary>
+        /// Main is an STA thread, so the redirect runs on a worker thread and is waited for with
+        /// CoWaitForMultipleObjects, which keeps COM calls flowing while it waits.
+        /// </summary>
+        private static void RedirectActivationTo(AppActivationArguments args, AppInstance keyInstance)
+        {
+            using var redirected = new ManualResetEvent(false);
+            Task.Run(() =>
+            {
+                try
+                {
+                    keyInstance.RedirectActivationToAsync(args).AsTask().Wait();
+                }
+                finally
+                {
+                    redirected.Set();
+                }
+            });
+            CoWaitForMultipleObjects(0, 0xFFFFFFFF, 1, new[] { redirected.SafeWaitHandle.DangerousGetHandle() }, out _);
         }
 
         private static void OnActivated(object? sender, Microsoft.Windows.AppLifecycle.AppActivationArguments args)
