@@ -40,6 +40,8 @@ namespace SnapdragonControlPanel
             Models.Manager.Initialize(Path.Combine(appDataPath, "Telemetry"), DriverDownloadFolderName);
 
             m_window = new MainWindow();
+            // The stored theme from the first frame; later changes come through SendThemeChange.
+            ((FrameworkElement)m_window.Content).RequestedTheme = Models.Manager.PreferencesModel.Theme;
             // The EULA dialog needs the content's XamlRoot, which exists once the content has loaded.
             ((FrameworkElement)m_window.Content).Loaded += (s, e) => View.ShowEULADialog?.Invoke(this, EventArgs.Empty);
             m_window.Closed += (s, e) =>
