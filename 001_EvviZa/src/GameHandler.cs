@@ -141,27 +141,31 @@ public class GameHandler : IGameHandler
                 return false;
             }
 
-            // After sorting, the last entry is the newest backup, which is the one taken just
-            // before the latest optimize.
+            // After sorting, the first entry is the oldest backup, which holds the original file,
+            // and the last is the one taken just before the latest optimize.
             Array.Sort(backupFiles);
-            string mostRecentBackup = backupFiles[backupFiles.Length - 1];
+            string backup = selectiveRestore ? backupFiles[0] : backupFiles[backupFiles.Length - 1];
 
             bool ok;
             if (selectiveRestore)
             {
-                ok = SelectiveRestoreFromBackup(configPath, mostRecentBackup);
+                ok = SelectiveRestoreFromBackup(configPath, backup);
             }
             else
             {
-                File.Copy(mostRecentBackup, configPath, overwrite: true);
+                File.Copy(backup, configPath, overwrite: true);
                 ok = true;
             }
 
-            // All backups are deleted only after a successful restore; a failed restore keeps them
-            // for another attempt.
-            if (ok)
+            // All backups are deleted only after a successful selective restore, and a rollback
+            // deletes only the backup it used; a failed restore keeps them for another attempt.
+            if (ok && selectiveRestore)
             {
                 CleanupBackupFiles(configPath);
+            }
+            else if (ok)
+            {
+                File.Delete(backup);
             }
             return ok;
         }
@@ -198,10 +202,11 @@ public class GameHandler : IGameHandler
 
     public bool OptimizeGameConfig(Game game)
     {
+        bool backupCreated = false;
         try
         {
-            // Throwing sends these cases to the catch, which tries to restore from an existing
-            // backup even though no new one was made.
+            // Throwing sends these cases to the catch, which restores nothing, since no new backup
+            // was made.
             if (!File.Exists(game.ConfigPath)) throw new FileNotFoundException("User config file not found: " + game.ConfigPath);
             if (m_optimizedConfig == null) throw new FileNotFoundException("Optimized profile not found: " + game.OptimizedProfile);
 
@@ -211,6 +216,7 @@ public class GameHandler : IGameHandler
                 _log.Error("Failed to create backup for '{0}'", game.ConfigPath);
                 return false;
             }
+            backupCreated = true;
 
             object userConfig = m_gameParser.LoadConfiguration(game.ConfigPath);
             object mergedConfig = m_gameParser.MergeConfigurations(userConfig, m_optimizedConfig, m_optimizedSettings);
@@ -226,8 +232,8 @@ public class GameHandler : IGameHandler
         catch (Exception e)
         {
             _log.Error("OptimizeGameConfig failed for '{0}': {1}", game.ConfigPath, e.Message);
-            // A failed merge or save puts back the whole backup file and then deletes all backups.
-            if (!string.IsNullOrEmpty(game.ConfigPath))
+            // A failed merge or save puts back this run's whole backup file and then deletes it.
+            if (backupCreated)
                 RestoreBackup(game.ConfigPath, selectiveRestore: false);
             return false;
         }

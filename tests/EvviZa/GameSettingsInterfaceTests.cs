@@ -94,6 +94,38 @@ namespace Tests.EvviZa
         }
 
         [Fact]
+        public void OptimizeTwiceThenRestore_BringsBackTheOriginalValuesAndKeepsLaterEdits()
+        {
+            const string game = "Cyberpunk 2077";
+            var path = m_fixture.WriteUserFile(game, (string)UserFiles.First(row => (string)row[0] == game)[1]);
+            var original = Manager.RefreshOptimizedSettingsFromFile(game).ToDictionary(s => s.Key, s => s.Value.CurrentValue);
+
+            Assert.True(Manager.OptimizeGame(game));
+            File.WriteAllText(path, File.ReadAllText(path).Replace("\"value\": 70", "\"value\": 55"));
+            Assert.True(Manager.OptimizeGame(game));
+            Assert.True(Manager.RestoreGame(game));
+
+            Assert.Equal(original, Manager.RefreshOptimizedSettingsFromFile(game).ToDictionary(s => s.Key, s => s.Value.CurrentValue));
+            Assert.Contains("\"value\": 55", File.ReadAllText(path));
+            Assert.Empty(GameSettingsFixture.Backups(path));
+        }
+
+        [Theory]
+        [MemberData(nameof(UserFiles))]
+        public void Optimize_WithoutAUserFileLeavesAnEarlierBackupUnused(string game, string userFile, string otherSetting)
+        {
+            var path = m_fixture.WriteUserFile(game, userFile);
+            Assert.True(Manager.OptimizeGame(game));
+            File.Delete(path);
+
+            Assert.False(Manager.OptimizeGame(game));
+
+            Assert.False(File.Exists(path));
+            Assert.Single(GameSettingsFixture.Backups(path));
+            foreach (var backup in GameSettingsFixture.Backups(path)) File.Delete(backup);
+        }
+
+        [Fact]
         public void Optimize_KeepsTheValveRootKeyAndTheFirstSetting()
         {
             var path = m_fixture.WriteUserFile("Dota 2",

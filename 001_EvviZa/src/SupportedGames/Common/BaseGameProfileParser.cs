@@ -55,8 +55,8 @@ namespace EvviZa.SupportedGames.Common
         #region Virtual methods - Common implementations that can be overridden
 
         /// <summary>
-        /// The timestamp has one-second resolution, so a second backup in the same second
-        /// overwrites the first.
+        /// The timestamp has sub-second resolution, so each optimize keeps its own backup and the
+        /// oldest one still holds the original file.
         /// </summary>
         public virtual bool CreateBackup(string configPath)
         {
@@ -68,7 +68,7 @@ namespace EvviZa.SupportedGames.Common
                     return false;
                 
                 // Create a timestamped backup file in the same directory as the original
-                var backupPath = resolvedPath + ".backup." + DateTime.Now.ToString("yyyyMMdd_HHmmss");
+                var backupPath = resolvedPath + ".backup." + DateTime.Now.ToString("yyyyMMdd_HHmmssffff");
                 
                 // Copy the original file to the backup location
                 File.Copy(resolvedPath, backupPath, true);
@@ -81,8 +81,9 @@ namespace EvviZa.SupportedGames.Common
         }
 
         /// <summary>
-        /// The newest backup is found by name, and a successful restore of either kind deletes
-        /// every backup of the file.
+        /// Backups are ordered by name. A selective restore brings back the oldest one, the original
+        /// file, and then deletes every backup; a rollback puts back the newest one and deletes only
+        /// that one.
         /// </summary>
         public virtual bool RestoreBackup(string configPath, bool selectiveRestore)
         {
@@ -101,28 +102,32 @@ namespace EvviZa.SupportedGames.Common
                 
                 // Sort by filename (timestamped backup files will be sorted chronologically alphabetically)
                 Array.Sort(backupFiles);
-                // The fixed-width yyyyMMdd_HHmmss stamp sorts the same by text and by time; for
-                // example, "20240101_090000" sorts before "20240101_100000".
-                var latestBackup = backupFiles[backupFiles.Length - 1]; // Most recent
+                // The fixed-width yyyyMMdd_HHmmssffff stamp sorts the same by text and by time; for
+                // example, "20240101_0900000000" sorts before "20240101_1000000000".
+                var backup = selectiveRestore ? backupFiles[0] : backupFiles[backupFiles.Length - 1];
                 
                 // Choose restore method based on parameter
                 bool result;
                 if (selectiveRestore)
                 {
-                    result = SelectiveRestoreFromBackup(resolvedPath, latestBackup);
+                    result = SelectiveRestoreFromBackup(resolvedPath, backup);
                 }
                 else
                 {
-                    File.Copy(latestBackup, resolvedPath, true);
+                    File.Copy(backup, resolvedPath, true);
                     result = true;
                 }
                 
                 // Clean up backup files after successful restore
-                if (result)
+                if (result && selectiveRestore)
                 {
                     // This is given the unresolved path and resolves it again, so both calls must
                     // resolve to the same directory.
                     CleanupBackupFiles(configPath);
+                }
+                else if (result)
+                {
+                    File.Delete(backup);
                 }
                 
                 return result;

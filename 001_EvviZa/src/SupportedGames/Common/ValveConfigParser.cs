@@ -187,6 +187,7 @@ namespace EvviZa.SupportedGames.Common
         // Implement IGameProfileParser interface
         public override bool OptimizeGameConfig(Game game)
         {
+            bool backupCreated = false;
             try
             {
                 string userConfigPath = ResolveConfigPath(game.ConfigFilePath);
@@ -201,6 +202,7 @@ namespace EvviZa.SupportedGames.Common
                 // Create backup before modifying
                 if (!CreateBackup(userConfigPath))
                     return false; // Don't proceed if backup failed
+                backupCreated = true;
                 
                 // Load configurations
                 ValveConfiguration userConfig = LoadConfiguration(userConfigPath);
@@ -211,12 +213,15 @@ namespace EvviZa.SupportedGames.Common
                 ValveConfiguration mergedConfig = MergeConfigurations(userConfig, optimizedConfig);
                 
                 // Save merged configuration
-                return SaveConfiguration(mergedConfig, userConfigPath);
+                if (!SaveConfiguration(mergedConfig, userConfigPath))
+                    throw new IOException("Could not write " + userConfigPath);
+                return true;
             }
             catch (Exception)
             {
-                // If there's an error, try to restore from backup
-                RestoreBackup(game.ConfigFilePath, selectiveRestore: false);
+                // If there's an error after this run's backup, restore from it
+                if (backupCreated)
+                    RestoreBackup(game.ConfigFilePath, selectiveRestore: false);
                 return false;
             }
         }

@@ -217,6 +217,7 @@ namespace EvviZa.SupportedGames.Cyberpunk2077
         
         public override bool OptimizeGameConfig(Game game)
         {
+            bool backupCreated = false;
             try
             {
                 // Placeholders are resolved before the existence checks, so the checks test the
@@ -233,6 +234,7 @@ namespace EvviZa.SupportedGames.Cyberpunk2077
                 // Create backup before modifying using base class method
                 if (!CreateBackup(userConfigPath))
                     return false;
+                backupCreated = true;
                 
                 var userConfig = LoadConfiguration(userConfigPath);
                 var optimizedConfig = LoadConfiguration(optimizedProfilePath);
@@ -241,14 +243,17 @@ namespace EvviZa.SupportedGames.Cyberpunk2077
                 // restore.
                 var mergedConfig = MergeConfigurations(userConfig, optimizedConfig);
                 
-                return SaveConfiguration(mergedConfig, userConfigPath);
+                if (!SaveConfiguration(mergedConfig, userConfigPath))
+                    throw new IOException($"Could not write {userConfigPath}");
+                return true;
             }
             catch (Exception)
             {
-                // Restore from backup on failure using base class method
-                RestoreBackup(game.ConfigFilePath, false);
+                // Restore from this run's backup on failure using base class method
+                if (backupCreated)
+                    RestoreBackup(game.ConfigFilePath, false);
                 // The rollback is a full copy and not a selective restore, and when it succeeds it
-                // also deletes every backup of this file.
+                // also deletes the backup it used.
                 return false;
             }
         }
@@ -319,8 +324,8 @@ namespace EvviZa.SupportedGames.Cyberpunk2077
         }
 
         /// <summary>
-        /// Any write failure gives false rather than an exception, so OptimizeGameConfig does not
-        /// roll back when the save fails.
+        /// Any write failure gives false rather than an exception, and OptimizeGameConfig then
+        /// rolls back to its backup.
         /// </summary>
         private bool SaveConfiguration(CyberpunkConfiguration config, string filePath)
         {
@@ -392,12 +397,17 @@ namespace EvviZa.SupportedGames.Cyberpunk2077
         protected override bool SelectiveRestoreFromBackup(string currentConfigPath, string backupConfigPath)
         {
             // The roles are swapped relative to optimizing: the current file is the base and the
-            // backup supplies the groups, so only groups where the two differ go back to their
-            // backed-up values.
+            // backup supplies the groups, so only tracked settings in groups where the two differ
+            // go back to their backed-up values.
             try
             {
                 var currentConfig = LoadConfiguration(currentConfigPath);
                 var backupConfig = LoadConfiguration(backupConfigPath);
+                // Only the settings the metadata tracks come back, so later edits to others stay.
+                backupConfig.Data.ForEach(g => g.Options.RemoveAll(o => !m_optimizedSettings.ContainsKey(o.Name)));
+                // A group the original lacks and that holds only tracked settings was added by the optimize.
+                currentConfig.Data.RemoveAll(g => backupConfig.Data.All(b => b.GroupName != g.GroupName) &&
+                                                  g.Options.All(o => m_optimizedSettings.ContainsKey(o.Name)));
                 
                 // Use MergeConfigurations which only copies OptimizableGroups from backup
                 var mergedConfig = MergeConfigurations(currentConfig, backupConfig);
@@ -608,14 +618,11 @@ namespace EvviZa.SupportedGames.Cyberpunk2077
             
             foreach (var optimizedGroup in optimizedConfig.Data)
             {
-                // Groups that are missing from the user file are skipped here, even though they
-                // count as optimizable.
-                if (IsOptimizableGroup(optimizedGroup.GroupName))
+                // Groups that already match are reported too, and groups that are missing from the
+                // user file are skipped here, even though they count as optimizable.
+                if (userGroupsDict.ContainsKey(optimizedGroup.GroupName))
                 {
-                    if (userGroupsDict.ContainsKey(optimizedGroup.GroupName))
-                    {
-                        PopulateGroupSettings(userGroupsDict[optimizedGroup.GroupName], optimizedGroup);
-                    }
+                    PopulateGroupSettings(userGroupsDict[optimizedGroup.GroupName], optimizedGroup);
                 }
             }
         }

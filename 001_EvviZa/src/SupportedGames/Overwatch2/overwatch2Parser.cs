@@ -43,6 +43,7 @@ namespace EvviZa.SupportedGames.Overwatch2
 
         public override bool OptimizeGameConfig(Game game)
         {
+            bool backupCreated = false;
             try
             {
                 string userConfigPath = ResolveConfigPath(game.ConfigFilePath);
@@ -56,18 +57,22 @@ namespace EvviZa.SupportedGames.Overwatch2
 
                 // Backup comes first; if it fails, the user's file is not rewritten.
                 if (!CreateBackup(userConfigPath)) return false;
+                backupCreated = true;
 
                 // Load both configurations
                 var userConfig = LoadIniConfiguration(userConfigPath);
                 var optimizedConfig = LoadIniConfiguration(optimizedConfigPath);
 
                 var mergedConfig = MergeConfigurations(userConfig, optimizedConfig);
-                return SaveIniConfiguration(mergedConfig, userConfigPath);
+                if (!SaveIniConfiguration(mergedConfig, userConfigPath))
+                    throw new IOException($"Could not write {userConfigPath}");
+                return true;
             }
             catch (Exception)
             {
                 // Rollback after any failure past the backup, using the stored (unresolved) path.
-                RestoreBackup(game.ConfigFilePath, false);
+                if (backupCreated)
+                    RestoreBackup(game.ConfigFilePath, false);
                 return false;
             }
         }

@@ -47,6 +47,7 @@ namespace EvviZa.SupportedGames.SplitFiction
 
         public override bool OptimizeGameConfig(Game game)
         {
+            bool backupCreated = false;
             try
             {
                 string userConfigPath = ResolveConfigPath(game.ConfigFilePath);
@@ -63,6 +64,7 @@ namespace EvviZa.SupportedGames.SplitFiction
                 // The backup is taken before anything is loaded or written; if it fails, the user
                 // file is left untouched.
                 if (!CreateBackup(userConfigPath)) return false;
+                backupCreated = true;
 
                 // Split Fiction uses JSON format
                 var userConfig = LoadConfiguration(userConfigPath);
@@ -71,13 +73,16 @@ namespace EvviZa.SupportedGames.SplitFiction
                 // Only metadata keys are replaced; every other key in the user file carries over
                 // unchanged.
                 var mergedConfig = MergeConfigurations(userConfig, optimizedConfig);
-                return SaveConfiguration(mergedConfig, userConfigPath);
+                if (!SaveConfiguration(mergedConfig, userConfigPath))
+                    throw new IOException($"Could not write {userConfigPath}");
+                return true;
             }
             catch (Exception)
             {
                 // Any failure after the backup rolls the file back; the unresolved path is passed
                 // as-is, so RestoreBackup is relied on to resolve it.
-                RestoreBackup(game.ConfigFilePath, false);
+                if (backupCreated)
+                    RestoreBackup(game.ConfigFilePath, false);
                 return false;
             }
         }

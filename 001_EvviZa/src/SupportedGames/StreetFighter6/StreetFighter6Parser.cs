@@ -129,6 +129,7 @@ namespace EvviZa.SupportedGames.StreetFighter6
         /// </summary>
         public override bool OptimizeGameConfig(Game game)
         {
+            bool backupCreated = false;
             try
             {
                 var userConfigPath = ResolveConfigPath(game.ConfigFilePath);
@@ -150,6 +151,7 @@ namespace EvviZa.SupportedGames.StreetFighter6
                 {
                     return false;
                 }
+                backupCreated = true;
 
                 // Load both configurations
                 var userConfig = LoadConfiguration(userConfigPath);
@@ -159,12 +161,19 @@ namespace EvviZa.SupportedGames.StreetFighter6
                 var mergedConfig = MergeConfigurations(userConfig, optimizedConfig);
 
                 // Save the merged config
-                return SaveConfiguration(mergedConfig, userConfigPath);
+                if (!SaveConfiguration(mergedConfig, userConfigPath))
+                {
+                    throw new IOException($"Could not write {userConfigPath}");
+                }
+                return true;
             }
             catch (Exception)
             {
-                // Try to restore from backup on failure
-                RestoreBackup(game.ConfigFilePath, false);
+                // Try to restore from this run's backup on failure
+                if (backupCreated)
+                {
+                    RestoreBackup(game.ConfigFilePath, false);
+                }
                 return false;
             }
         }
@@ -561,16 +570,15 @@ namespace EvviZa.SupportedGames.StreetFighter6
         }
 
         /// <summary>
-        /// Only sections that are both optimizable and present in the user's file are reported.
-        /// Profile-only sections do not update the displayed values.
+        /// Every profile section present in the user's file is reported, including one that already
+        /// matches. Profile-only sections do not update the displayed values.
         /// </summary>
         private void PopulateOptimizableSettings(StreetFighter6Configuration userConfig, StreetFighter6Configuration optimizedConfig)
         {
-            // Iterate through optimized profile sections that we would optimize
+            // Iterate through the optimized profile sections
             foreach (var optimizedSection in optimizedConfig.Sections)
             {
-                if (IsOptimizableSection(optimizedSection.Key) && 
-                    userConfig.Sections.ContainsKey(optimizedSection.Key))
+                if (userConfig.Sections.ContainsKey(optimizedSection.Key))
                 {
                     var userSection = userConfig.Sections[optimizedSection.Key];
                     PopulateSectionSettings(userSection, optimizedSection.Value);
