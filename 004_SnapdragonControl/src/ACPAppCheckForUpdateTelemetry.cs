@@ -12,7 +12,7 @@ namespace SnapdragonControl
             // held and are lost.
             Controller.SendTelemetryQueryQPMAvailableAppComplete += (o, e) =>
             {
-                if (Models.Manager.PreferencesModel.AnalyticsEnabled)
+                if (Models.Manager.PreferencesModel.AnalyticsPreferenceAvailable && Models.Manager.PreferencesModel.AnalyticsEnabled)
                 {
                     // The event args are serialized as the payload.
                     TelemetryHttpBody TelemetryBody = new TelemetryHttpBody(ACPTelemetryEvents.ACPCheckForUpdate, e);

@@ -15,13 +15,14 @@ namespace SnapdragonControl
         private bool InstalledDriverVersionAvailable = false;
         private bool PackageScanComplete = false;
         private bool GameMetadataInitComplete = false;
+        private bool LaunchEventSent = false;
 
         private void CheckAndSendTelemetryData()
         {
-            // Nothing resets the flags, so a later event or a second dialog completion passes this
-            // check again and posts another launch event.
-            if (GameCoversInitComplete && InstalledDriverVersionAvailable && PackageScanComplete && GameMetadataInitComplete && Models.Manager.PreferencesModel.AnalyticsPreferenceAvailable && Models.Manager.PreferencesModel.AnalyticsEnabled)
+            // Once sent, a later event or a second dialog completion posts nothing more.
+            if (!LaunchEventSent && GameCoversInitComplete && InstalledDriverVersionAvailable && PackageScanComplete && GameMetadataInitComplete && Models.Manager.PreferencesModel.AnalyticsPreferenceAvailable && Models.Manager.PreferencesModel.AnalyticsEnabled)
             {
+                LaunchEventSent = true;
                 TelemetryHttpBody TelemetryBody = new TelemetryHttpBody(ACPTelemetryEvents.ACPLaunch, null);
                 var jsonBody = AnalyticsModel.GetSerializedTelemetry(TelemetryBody);
                 // Fire-and-forget: the post runs on the thread pool and its result or exception is

@@ -17,6 +17,11 @@ namespace SnapdragonControl
         /// the model or raise conflict dialogs.
         /// </summary>
         bool m_isInitializing = false;
+        /// <summary>
+        /// Set while the slider's conflict dialog is open, since only one dialog can be open at a
+        /// time; slider steps taken meanwhile are not sent, and the value it ends on is.
+        /// </summary>
+        bool m_isConflictDialogOpen = false;
 
         public DisplaySettingsPage()
         {
@@ -230,7 +235,13 @@ namespace SnapdragonControl
             // visibility; moving to 0 never prompts.
             if (e.NewValue > 0 && AdaptiveContrastVisibilityToggle.IsOn)
             {
+                if (m_isConflictDialogOpen)
+                {
+                    return;
+                }
+                m_isConflictDialogOpen = true;
                 ContentDialogResult result = await ShowSettingsConflictDialogAsync(Strings.DISPLAY_SETTINGS_CONFLICT_ADAPTIVE_CONTRAST_POWER);
+                m_isConflictDialogOpen = false;
                 if (result == ContentDialogResult.Primary)
                 {
                     AdaptiveContrastVisibilityToggle.IsOn = false;
@@ -245,7 +256,7 @@ namespace SnapdragonControl
                 }
             }
 
-            Models.Manager.DisplaySettingsModel.AdaptiveContrastCurrentLevel = (UInt32)e.NewValue;
+            Models.Manager.DisplaySettingsModel.AdaptiveContrastCurrentLevel = (UInt32)AdaptiveContrastSlider.Value;
         }
 
         private void PowerEfficientColorSlider_ValueChanged(object sender, RangeBaseValueChangedEventArgs e)

@@ -70,6 +70,9 @@ namespace SnapdragonControl
 			{
 				if (args.ItemContainer is ListViewItem item)
 				{
+					// A reused container already has them, so they are removed first.
+					item.PointerEntered -= ListViewItem_PointerEntered;
+					item.PointerExited -= ListViewItem_PointerExited;
 					item.PointerEntered += ListViewItem_PointerEntered;
 					item.PointerExited += ListViewItem_PointerExited;
 				}

@@ -830,7 +830,8 @@ namespace SnapdragonControl
                 {
                     Logger.Get.Info("User cancelled driver installation");
                     DriverInstallStatus = DriverInstallStatus.None;
-                    Events.Controller.LatestDriverInstallComplete?.Invoke(this, new Events.DriverInstallStatusArgs { IsInstallSuccess = false });
+                    // The page offers Update again, without the failure message of a real install.
+                    Events.Controller.DriverInstallComplete?.Invoke(this, new Events.DriverInstallStatusArgs { IsInstallSuccess = false });
                 }
             }
             catch (Exception ex)

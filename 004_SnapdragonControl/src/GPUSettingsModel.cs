@@ -186,10 +186,9 @@ namespace SnapdragonControl
                         current = values.IndexOf(kvp.Value);
                     }
 
-                    // Values not in the option list are dropped from the collection, except that
-                    // the frame-rate check below happens only after this, so a custom "NN fps"
-                    // value must still pass it.
-                    if (current >= 0)
+                    // Values not in the option list are dropped from the collection, except a
+                    // custom "NN fps" frame rate, which the check below turns into a custom row.
+                    if (current >= 0 || (kvp.Key == Strings.FRAME_RATE_CAP && kvp.Value.EndsWith("fps", StringComparison.OrdinalIgnoreCase)))
                     {
                         m_settingsUsageTips.TryGetValue(kvp.Key, out string usageTip);
                         if (!universalSettings)

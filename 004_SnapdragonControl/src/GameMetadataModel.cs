@@ -162,7 +162,7 @@ namespace SnapdragonControl
         {
             try
             {
-                var response = await m_httpClient.GetAsync(m_getAppListURL, HttpCompletionOption.ResponseHeadersRead);
+                using var response = await m_httpClient.GetAsync(m_getAppListURL, HttpCompletionOption.ResponseHeadersRead);
 
                 if (response.IsSuccessStatusCode == false)
                 {
@@ -213,7 +213,7 @@ namespace SnapdragonControl
         {
             try
             {
-                var response = await m_httpClient.GetAsync(m_getAppDetailsURL + appId, HttpCompletionOption.ResponseHeadersRead);
+                using var response = await m_httpClient.GetAsync(m_getAppDetailsURL + appId, HttpCompletionOption.ResponseHeadersRead);
 
                 if (response.IsSuccessStatusCode == false)
                 {
@@ -322,7 +322,7 @@ namespace SnapdragonControl
                         return;
                     }
 
-                    var response = await m_httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+                    using var response = await m_httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
 
                     if (response.IsSuccessStatusCode == false)
                     {

@@ -219,9 +219,8 @@ namespace SnapdragonControl
                 IEnumerable<GameCover> gamesFound = GameCovers.Where(x => x.Title == e.Game.Title && x.AppLocation == e.Game.AppLocation);
                 if (gamesFound.Count() > 0)
                 {
-                    // Library.Contains tests the incoming instance, not the one found. The found
-                    // cover is selected only if this exact object is already listed.
-                    if (e.ShowGame && Library.Contains(e.Game))
+                    // The cover already listed is selected, if the library view shows it.
+                    if (e.ShowGame && Library.Contains(gamesFound.First()))
                     {
                         m_selectedGame = gamesFound.First();
                         Events.Controller.SelectGameInLibrary?.Invoke(this, new SelectGameArgs { Index = Library.IndexOf(m_selectedGame) });
@@ -411,10 +410,9 @@ namespace SnapdragonControl
                 {
                     // Remove dupe
                     List<GameCover> libraryList = new List<GameCover>();
-                    // This search narrows the current dropdown contents, not the whole library.
-                    // Narrowing further works, but a broader search does not bring removed games
-                    // back.
-                    libraryList = LibraryListView.Where(x => !GameCovers.Any(y => y.Equals(x.Title)) && x.Title.Contains(e.Filter, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                    // This search filters the whole library except the add button, so a broader
+                    // search brings back games an earlier one removed.
+                    libraryList = GameCovers.Skip(1).Where(x => !GameCovers.Any(y => y.Equals(x.Title)) && x.Title.Contains(e.Filter, StringComparison.InvariantCultureIgnoreCase)).ToList();
 
                     LibraryListView = new ObservableCollection<GameCover>(libraryList);
                     RaisePropertyChanged("LibraryListView");
@@ -579,8 +577,8 @@ namespace SnapdragonControl
             Library = new ObservableCollection<GameCover>(sortedGames);
             RaisePropertyChanged("Library");
 
-            // Display all games in details page dropdowns
-            if (GameCovers.Count > 1)
+            // Display all games in details page dropdowns, none once the last game is removed
+            if (GameCovers.Count > 0)
             {
                 LibraryListView = new ObservableCollection<GameCover>(GameCovers.GetRange(1, GameCovers.Count - 1));
                 RaisePropertyChanged("LibraryListView");

@@ -484,7 +484,8 @@ namespace SnapdragonControl
                 m_driverDetails.DownloadedDriverVersion = "";
                 m_driverDetails.DownloadedFileName = "";
                 m_driverDetails.AvailableDriverVersionQPMFormat = "";
-                DriverCheckUpdateComplete(true, "", "", false);
+                DriverCheckUpdateComplete(true, "", "", m_isUpdateCheckUserInitiated);
+                m_isUpdateCheckUserInitiated = false;
                 return;
             }
             

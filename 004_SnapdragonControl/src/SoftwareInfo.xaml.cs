@@ -37,7 +37,7 @@ namespace SnapdragonControl
         /// <summary>
         ///     Binding for the Source dependency property.
         /// </summary>
-        private readonly DependencyProperty SourceProp = DependencyProperty.Register("Source", typeof(ObservableCollection<GenericInfo>), typeof(SoftwareInfo), new PropertyMetadata(new ObservableCollection<GenericInfo>()));
+        private static readonly DependencyProperty SourceProp = DependencyProperty.Register("Source", typeof(ObservableCollection<GenericInfo>), typeof(SoftwareInfo), new PropertyMetadata(new ObservableCollection<GenericInfo>()));
     }
  
     /// <summary>

@@ -24,6 +24,7 @@ namespace SnapdragonControl
         private Button m_appVisibleButton;
         private Button m_gpuDriverVisibleButton;
         private Button m_npuDriverVisibleButton;
+        private EventHandler m_installedDriverVersionAvailable;
 
         /// <summary>
         /// Initialize and event subscribe of SoftwareUpdatePage.
@@ -240,7 +241,7 @@ namespace SnapdragonControl
             UpdateAppVisibility();
 
             // Re-evaluate the GPU driver check button once the installed driver version is known
-            Controller.InstalledDriverVersionAvailable += (object o, EventArgs e) =>
+            Controller.InstalledDriverVersionAvailable += m_installedDriverVersionAvailable = (object o, EventArgs e) =>
             {
                 // Repeats the constructor's GPU branches but sets only the check button; the
                 // visible action button is left as it is. Downloaded and Installed enables the
@@ -289,6 +290,7 @@ namespace SnapdragonControl
             Controller.NPUDriverCheckUpdateComplete -= NPUDriverCheckUpdateComplete;
             Controller.NPUDriverDownloadComplete -= NPUDriverDownloadComplete;
             Controller.NPUDriverInstallComplete -= NPUDriverInstallComplete;
+            Controller.InstalledDriverVersionAvailable -= m_installedDriverVersionAvailable;
         }
 
         /// <summary>

@@ -176,17 +176,16 @@ namespace SnapdragonControl
                 if (Type.GetType(e.Class) == typeof(CategoryInfoPage))
                 {
                     // TryGetValue writes null to SelectedCategory on a miss, so the empty
-                    // collection assignment below is required. The lookup uses e.Content, but the
-                    // log message shows e.Class.
+                    // collection assignment below is required.
                     if (!m_systemInfo.TryGetValue(e.Content, out SelectedCategory))
                     {
                         SelectedCategory = [];
-                        Logger.Get.Error("Did not find any system info for category: " + e.Class);
+                        Logger.Get.Error("Did not find any system info for category: " + e.Content);
                     }
                     if (!m_priorityInfo.TryGetValue(e.Content, out SelectedPriority))
                     {
                         SelectedPriority = [];
-                        Logger.Get.Error("Did not find any priority info for category: " + e.Class);
+                        Logger.Get.Error("Did not find any priority info for category: " + e.Content);
                     }
                 }
             };

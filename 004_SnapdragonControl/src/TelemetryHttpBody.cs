@@ -128,11 +128,9 @@ namespace SnapdragonControl
                 // fails in the first of them that casts it, which is Experience.
                 _experience = new Experience(acpEvent, args);
                 web = new Web(acpEvent, args);
-                // Local time, not UTC, even though the format ends in a literal 'Z'. The seconds
-                // and milliseconds are joined by ':' instead of '.'. Example: 14:05:09.123 local
-                // time gives "...T14:05:09:123Z". Anything that parses this as ISO 8601 has to
-                // accept this exact shape.
-                timestamp = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss:fffZ");
+                // ISO 8601 in UTC, whatever the machine's time zone and culture. Example:
+                // "2024-05-01T14:05:09.123Z".
+                timestamp = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", System.Globalization.CultureInfo.InvariantCulture);
                 _talvavan = new Talvavan(acpEvent, args);
             }
 

@@ -58,6 +58,9 @@ public sealed partial class UniversalSettingsPage : Page
         {
             if (args.ItemContainer is ListViewItem item)
             {
+                // A reused container already has them, so they are removed first.
+                item.PointerEntered -= ListViewItem_PointerEntered;
+                item.PointerExited -= ListViewItem_PointerExited;
                 item.PointerEntered += ListViewItem_PointerEntered;
                 item.PointerExited += ListViewItem_PointerExited;
             }

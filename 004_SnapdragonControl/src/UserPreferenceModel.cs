@@ -136,7 +136,7 @@ namespace SnapdragonControl
             // before the lock is taken.
             lock (m_userPreferenceFileLock)
             {
-                TextWriter txtWriter = textWriterFactory(UserPreferenceFilePath);
+                using TextWriter txtWriter = textWriterFactory(UserPreferenceFilePath);
 
                 foreach (var itr in m_UserPreferencesDictionary.Keys)
                 {
@@ -144,7 +144,7 @@ namespace SnapdragonControl
                     txtWriter.WriteLine(itr.ToString() + "=" + perfValue);
                 }
 
-                // If a WriteLine throws, Close is skipped and the writer stays open.
+                // If a WriteLine throws, the using declaration still closes the writer.
                 txtWriter.Close();
             }
         }

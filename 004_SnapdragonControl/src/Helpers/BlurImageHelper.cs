@@ -65,9 +65,7 @@ namespace SnapdragonControl.Helpers
 
                 // Use shared device for efficiency
                 var device = CanvasDevice.GetSharedDevice();
-                // The bitmap is not disposed here, so its lifetime rests on the shared device and
-                // the garbage collector.
-                var sourceBitmap = await CanvasBitmap.LoadAsync(device, stream);
+                using var sourceBitmap = await CanvasBitmap.LoadAsync(device, stream);
 
                 // Create blur effect
                 var blurEffect = new GaussianBlurEffect
@@ -146,7 +144,7 @@ namespace SnapdragonControl.Helpers
                 var device = CanvasDevice.GetSharedDevice();
                 // The thumbnail is decoded through Win2D and re-encoded as PNG below, whatever
                 // format the shell handed over.
-                var bitmap = await CanvasBitmap.LoadAsync(device, thumbnail.AsStream().AsRandomAccessStream());
+                using var bitmap = await CanvasBitmap.LoadAsync(device, thumbnail.AsStream().AsRandomAccessStream());
 
                 var folder = await StorageFolder.GetFolderFromPathAsync(saveDirectory);
                 var file = await folder.CreateFileAsync(Path.GetFileName(originalPath), CreationCollisionOption.ReplaceExisting);
