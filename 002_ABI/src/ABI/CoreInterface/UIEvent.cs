@@ -133,13 +133,10 @@ namespace CoreInterface
             }
             return false;
         }
-        /// <summary>
-        /// With a null appName, GetHashCode throws even though equality with null names works.
-        /// </summary>
         public override int GetHashCode() {
             int hash = 0;
             hash ^= this.type.GetHashCode();
-            hash ^= this.appName.GetHashCode();
+            hash ^= this.appName?.GetHashCode() ?? 0;
             hash ^= this.success.GetHashCode();
             return hash;
         }
