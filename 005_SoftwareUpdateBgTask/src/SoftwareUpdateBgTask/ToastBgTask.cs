@@ -359,8 +359,8 @@ namespace SoftwareUpdateBgTask
         }
 
         /// <summary>
-        /// Each file is posted and then deleted, so a file left in place after a failed delete is
-        /// sent again on a later run. A read failure skips only that file.
+        /// Each file is posted and then deleted, so a file left in place after a failed upload or
+        /// delete is sent again on a later run. A read failure skips only that file.
         /// </summary>
         private async Task SendACPTelemetry()
         {
@@ -378,10 +378,11 @@ namespace SoftwareUpdateBgTask
                             try
                             {
                                 string httpBody = File.ReadAllText(file);
-                                // PostTelemetryEvent catches its own errors, so a failed upload
-                                // still reaches the delete below and the file is removed without
-                                // being sent.
-                                await PostTelemetryEvent(httpBody);
+                                // A failed upload keeps the file, so it is sent on a later run.
+                                if (!await PostTelemetryEvent(httpBody))
+                                {
+                                    continue;
+                                }
                                 try
                                 {
                                     File.Delete(file);
@@ -405,7 +406,7 @@ namespace SoftwareUpdateBgTask
             }
         }
 
-        private async Task PostTelemetryEvent(string httpBody)
+        private async Task<bool> PostTelemetryEvent(string httpBody)
         {
             try
             {
@@ -422,11 +423,13 @@ namespace SoftwareUpdateBgTask
                     // The response body is read but not used; only the status check above affects
                     // the outcome, and its failure is logged by the catch below.
                     var httpResponseBody = await response.Content.ReadAsStringAsync();
+                    return true;
                 }
             }
             catch (Exception e)
             {
                 Console.WriteLine("Post telemetry event failed: {0}", e.Message);
+                return false;
             }
         }
     }
