@@ -253,7 +253,9 @@ namespace SnapdragonControl
 
                 if (itemContainer != null && viewApp != null && viewApp.ChooseExe)
                 {
-                    // Attach to the PointerEntered event
+                    // Attach to the PointerEntered event, once even on a reused container
+                    itemContainer.PointerEntered -= ListViewItem_PointerEntered;
+                    itemContainer.PointerExited -= ListViewItem_PointerExited;
                     itemContainer.PointerEntered += ListViewItem_PointerEntered;
                     itemContainer.PointerExited += ListViewItem_PointerExited;
                 }

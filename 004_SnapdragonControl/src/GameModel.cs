@@ -734,8 +734,8 @@ namespace SnapdragonControl
 
             try
             {
-                // Launch process
-                Process launchProcess = new Process();
+                // Launch process; the handle is released once it has started
+                using Process launchProcess = new Process();
                 if (SelectedGame.IsPackaged)
                 {
                     launchProcess.StartInfo.FileName = "powershell.exe";
@@ -784,7 +784,8 @@ namespace SnapdragonControl
             {
                 RecordGames();
                 Events.Controller.InvalidateSettings?.Invoke(this, new InvalidateSettingsArgs { Clear = false });
-                Events.Controller.ProfileCheckComplete?.Invoke(this, new ProfileCheckCompleteArgs { Success = true });
+                // Named for this game, so a game still waiting for its own profile does not take it.
+                Events.Controller.ProfileCheckComplete?.Invoke(this, new ProfileCheckCompleteArgs { Success = true, AppName = game.AppKey });
                 return;
             }
 

@@ -50,9 +50,8 @@ namespace SnapdragonControl
             if (string.IsNullOrEmpty(InitialLaunchTime))
             {
                 // Runs only when no launch time is stored, so the first value is written once and
-                // kept on later launches. The time is local, not UTC, even though the format ends
-                // in a literal Z.
-                InitialLaunchTime = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss:fffZ");
+                // kept on later launches. The time is UTC in ISO 8601, as the Z says.
+                InitialLaunchTime = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", System.Globalization.CultureInfo.InvariantCulture);
                 RecordSetting(UserPreferenceModel.UserPreference.InitialLaunchTime, InitialLaunchTime);
             }
         }
