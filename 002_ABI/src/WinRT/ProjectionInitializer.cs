@@ -9,7 +9,7 @@ namespace WinRT
         /// Runs when the module loads, before any projected type is used.
         /// </summary>
         [ModuleInitializer]
-        public static void InitalizeProjection()
+        public static void InitializeProjection()
         {
             // Registers this assembly so its RCW factories and types can be found.
             WinRT.ComWrappersSupport.RegisterProjectionAssembly(typeof(ProjectionInitializer).Assembly);
