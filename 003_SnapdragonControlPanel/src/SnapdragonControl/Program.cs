@@ -31,13 +31,13 @@ namespace SnapdragonControl
                         // Lets awaits in the app resume on the UI dispatcher thread.
                         var context = new global::Microsoft.UI.Dispatching.DispatcherQueueSynchronizationContext(global::Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread());
                         global::System.Threading.SynchronizationContext.SetSynchronizationContext(context);
-                        var bootApp = new SnapdragonControlPanel.App();
+                        new SnapdragonControlPanel.App();
                     });
                 }
             }
             catch (Exception ex)
             {
-                Console.WriteLine("An unhandled exception occurred: $" + ex.Message);
+                Console.WriteLine("An unhandled exception occurred: " + ex.Message);
             }
             return 0;
         }
@@ -45,7 +45,6 @@ namespace SnapdragonControl
         static bool LaunchApp()
         {
             var activationArgs = AppInstance.GetCurrent().GetActivatedEventArgs();
-            var kind = activationArgs.Kind;
 
             // The first process to register this key owns it; later launches get the owner's key
             // back, so IsCurrent separates them.
@@ -92,10 +91,9 @@ namespace SnapdragonControl
 
         private static void OnActivated(object? sender, Microsoft.Windows.AppLifecycle.AppActivationArguments args)
         {
-            var kind = args.Kind;
             // A click on an update toast while the app runs: the window shows the updates, on its
             // own thread.
-            if (kind == ExtendedActivationKind.ToastNotification)
+            if (args.Kind == ExtendedActivationKind.ToastNotification)
             {
                 Globals.mainThreadQueue?.TryEnqueue(() => Events.View.ToastNotificationClicked?.Invoke(null, EventArgs.Empty));
             }

@@ -38,7 +38,7 @@ namespace SnapdragonControlPanel
         
         string SupportEmail = "app-support@feedback.example";
         string EmailSubject = "";
-        string EmailBody = System.Uri.EscapeDataString($"Hi team,\n\n Please fill in your feedback here. \n\n");
+        string EmailBody = System.Uri.EscapeDataString("Hi team,\n\n Please fill in your feedback here. \n\n");
 
         public MainWindow()
         {
@@ -111,7 +111,7 @@ namespace SnapdragonControlPanel
             View.ShowGetHelpDialog += async (o, e) =>
             {
                 GetHelpPopUp.XamlRoot = Content.XamlRoot;
-                var result = await GetHelpPopUp.ShowAsync();
+                await GetHelpPopUp.ShowAsync();
             };
 
             Controller.DriverCheckUpdateComplete += (o, e) =>
@@ -280,10 +280,9 @@ namespace SnapdragonControlPanel
 
         private void UpdateNavigationLock()
         {
-            var isUpdateInProgress = IsUpdateInProgress();
             // This disables the whole NavigationView, footer items included, while any of the
             // three updates runs.
-            NavigationViewControl.IsEnabled = !isUpdateInProgress;
+            NavigationViewControl.IsEnabled = !IsUpdateInProgress();
         }
 
         private void NavigationViewControl_ItemInvoked(NavigationView sender, NavigationViewItemInvokedEventArgs e)
@@ -339,7 +338,7 @@ namespace SnapdragonControlPanel
             {
                 // The menu item is found by comparing the page type's full name with the
                 // PageWrapper Class string, such as "SnapdragonControl.SystemInfoPage".
-                NavigationViewControl.SelectedItem = NavigationViewControl.MenuItems.Concat(NavigationViewControl.FooterMenuItems).OfType<NavigationViewItem>().FirstOrDefault(n => PageWrapper.ToPageWrapper(n.Tag).Class.Equals(ContentFrame.SourcePageType.FullName.ToString()));
+                NavigationViewControl.SelectedItem = NavigationViewControl.MenuItems.Concat(NavigationViewControl.FooterMenuItems).OfType<NavigationViewItem>().FirstOrDefault(n => PageWrapper.ToPageWrapper(n.Tag).Class.Equals(ContentFrame.SourcePageType.FullName));
             }
         }
 
