@@ -453,7 +453,7 @@ namespace SnapdragonControl
 
         private void GetLatestDriverRelease(bool sendTelemetry = true)
         {
-            if ((int)Models.Manager.SystemInfoModel.SnapdragonChipset != 8380)
+            if (Models.Manager.SystemInfoModel.SnapdragonChipset != Globals.SC_CHIPSET_SC8380_24_XP)
             {
                 Logger.Get.Info("GPU driver update check is not supported on this device. Skipping QPM query.");
                 m_driverDetails.NewDriverUpdateAvailable = false;

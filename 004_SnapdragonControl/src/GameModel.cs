@@ -48,7 +48,7 @@ namespace SnapdragonControl
                 RaisePropertyChanged("GamesAppsCountStr");
             }
         }
-        public string SearchStringStr { get { return m_searchString; } }
+        public string SearchString { get { return m_searchString; } }
         public List<GameCover> GameCovers { get; private set; } = new List<GameCover>();
         public int NewGameCoverCount { get; private set; } = 0;
         public bool ShowFavEnabled { get; private set; } = true;

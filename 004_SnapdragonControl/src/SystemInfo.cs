@@ -348,10 +348,10 @@ namespace SnapdragonControl
             // side of the result, for example "1920 x ".
             if (m_systemInfo.TryGetValue("GPU", out var collection))
             {
-                var hori = GetSystemInfoValue(collection, "CurrentHorizontalResolution");
-                var veri = GetSystemInfoValue(collection, "CurrentVerticalResolution");
+                var horizontal = GetSystemInfoValue(collection, "CurrentHorizontalResolution");
+                var vertical = GetSystemInfoValue(collection, "CurrentVerticalResolution");
 
-                Resolution = hori + " x " + veri;
+                Resolution = horizontal + " x " + vertical;
             }
 
             return Resolution;

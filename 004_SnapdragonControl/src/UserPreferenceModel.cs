@@ -138,10 +138,10 @@ namespace SnapdragonControl
             {
                 using TextWriter txtWriter = textWriterFactory(UserPreferenceFilePath);
 
-                foreach (var itr in m_UserPreferencesDictionary.Keys)
+                foreach (var preference in m_UserPreferencesDictionary.Keys)
                 {
-                    var perfValue = m_UserPreferencesDictionary[itr];
-                    txtWriter.WriteLine(itr.ToString() + "=" + perfValue);
+                    var preferenceValue = m_UserPreferencesDictionary[preference];
+                    txtWriter.WriteLine(preference.ToString() + "=" + preferenceValue);
                 }
 
                 // If a WriteLine throws, the using declaration still closes the writer.
