@@ -299,7 +299,7 @@ namespace SnapdragonControl
             if (url.Length == 0)
             {
                 RaiseMetadataDownloadCompleteEvent(appId, "");
-                Logger.Get.Error($"Unable to download game image for appId =" + appId);
+                Logger.Get.Error("Unable to download game image for appId =" + appId);
                 return;
             }
 
