@@ -14,7 +14,7 @@ namespace SoftwareUpdateBgTask
 {
     public sealed class ToastBgTask : IBackgroundTask
     {
-        private const string m_postAnalyticsURL = "https://analytics.example/ee/va6/v1/interact?configId=<analytics-config-id>";
+        private const string PostAnalyticsURL = "https://analytics.example/ee/va6/v1/interact?configId=<analytics-config-id>";
         private string m_installedDriverVersion = "";
         private DateTime m_installedDriverDate;
         private string m_installedACPVersion = "";
@@ -413,16 +413,15 @@ namespace SoftwareUpdateBgTask
                 // A new HttpClient is created for every event posted.
                 using (var client = new HttpClient())
                 {
-                    var request = new HttpRequestMessage(HttpMethod.Post, m_postAnalyticsURL);
+                    var request = new HttpRequestMessage(HttpMethod.Post, PostAnalyticsURL);
                     request.Headers.Add("Cookie", "kndctr_<ORG_ID>_AdobeOrg_identity=<IDENTITY_TOKEN>");
-                    var httpContent = new StringContent(httpBody);
-                    request.Content = httpContent;
+                    request.Content = new StringContent(httpBody);
 
                     HttpResponseMessage response = await client.SendAsync(request);
                     response.EnsureSuccessStatusCode();
                     // The response body is read but not used; only the status check above affects
                     // the outcome, and its failure is logged by the catch below.
-                    var httpResponseBody = await response.Content.ReadAsStringAsync();
+                    await response.Content.ReadAsStringAsync();
                     return true;
                 }
             }
