@@ -42,27 +42,27 @@ public class CyberpunkUserSettingsParser : BaseGameParser
 
     public override bool HasContent(object config)
     {
-        var cdpaConfig = (CyberpunkConfiguration)config;
-        return cdpaConfig.Data?.Count > 0;
+        var cyberpunkConfig = (CyberpunkConfiguration)config;
+        return cyberpunkConfig.Data?.Count > 0;
     }
 
     public override object MergeConfigurations(object userConfig, object optimizedConfig, GameOptimizedSettings optimizedSettings)
     {
-        var userCdpaConfig = (CyberpunkConfiguration)userConfig;
-        var optimizedCdpaConfig = (CyberpunkConfiguration)optimizedConfig;
+        var userCyberpunkConfig = (CyberpunkConfiguration)userConfig;
+        var optimizedCyberpunkConfig = (CyberpunkConfiguration)optimizedConfig;
 
         // Must run before the merge loop, because m_optimizableGroups is filled here and the loop
         // below skips every group not in it.
-        DetermineOptimizableGroupsCore(userCdpaConfig, optimizedCdpaConfig);
+        DetermineOptimizableGroupsCore(userCyberpunkConfig, optimizedCyberpunkConfig);
 
         // Works on a JSON round-trip copy so the user's loaded object stays unchanged; null
         // properties are dropped by the copy.
-        var result = DeepCopy(userCdpaConfig);
+        var result = DeepCopy(userCyberpunkConfig);
         // ToDictionary throws if two groups share a name, so group names must be unique in the
         // user file.
         var userGroupLookup = result.Data.ToDictionary(g => g.GroupName, g => g);
 
-        foreach (CyberpunkConfigGroup optimizedGroup in optimizedCdpaConfig.Data)
+        foreach (CyberpunkConfigGroup optimizedGroup in optimizedCyberpunkConfig.Data)
         {
             if (!m_optimizableGroups.Contains(optimizedGroup.GroupName))
                 continue;
@@ -79,7 +79,7 @@ public class CyberpunkUserSettingsParser : BaseGameParser
             }
         }
 
-        var optimizedGroupNames = new HashSet<string>(optimizedCdpaConfig.Data.Select(g => g.GroupName));
+        var optimizedGroupNames = new HashSet<string>(optimizedCyberpunkConfig.Data.Select(g => g.GroupName));
         var trackedSettingNames = new HashSet<string>(optimizedSettings.Keys);
 
         // Drops user groups the optimized profile does not have when they hold any tracked
@@ -100,14 +100,14 @@ public class CyberpunkUserSettingsParser : BaseGameParser
 
     public override void PopulateOptimizableSettings(object userConfig, object optimizedConfig, GameOptimizedSettings optimizedSettings)
     {
-        var userCdpaConfig = (CyberpunkConfiguration)userConfig;
-        var optimizedCdpaConfig = (CyberpunkConfiguration)optimizedConfig;
+        var userCyberpunkConfig = (CyberpunkConfiguration)userConfig;
+        var optimizedCyberpunkConfig = (CyberpunkConfiguration)optimizedConfig;
 
         // Create lookup for user settings by group name
-        var userGroupLookup = userCdpaConfig.Data.ToDictionary(g => g.GroupName, g => g);
+        var userGroupLookup = userCyberpunkConfig.Data.ToDictionary(g => g.GroupName, g => g);
 
         // Find optimizable groups (no null checks - we know the format)
-        foreach (var optimizedGroup in optimizedCdpaConfig.Data)
+        foreach (var optimizedGroup in optimizedCyberpunkConfig.Data)
         {
             // Relies on m_optimizableGroups from an earlier DetermineOptimizableGroups or
             // MergeConfigurations call; if neither ran, nothing is populated.
@@ -129,9 +129,9 @@ public class CyberpunkUserSettingsParser : BaseGameParser
 
     protected override Dictionary<string, string> BuildFlatLookup(object config)
     {
-        var cdpaConfig = (CyberpunkConfiguration)config;
+        var cyberpunkConfig = (CyberpunkConfiguration)config;
         var dict = new Dictionary<string, string>();
-        foreach (var group in cdpaConfig.Data)
+        foreach (var group in cyberpunkConfig.Data)
             foreach (var option in group.Options)
                 if (!string.IsNullOrEmpty(option.Name))
                     dict[option.Name] = option.Value?.ToString() ?? "";
