@@ -31,7 +31,7 @@ namespace SnapdragonControl
         private uint m_powerEfficientColorCurrentLevel = 0x03;
         private uint m_powerEfficientColorMaxLevel;
         private bool m_lcdContentAdaptiveBacklight = true;
-        private bool m_adaptiveContrastVisbility = false;
+        private bool m_adaptiveContrastVisibility = false;
 
         public DisplaySettingsModel()
         {
@@ -259,11 +259,11 @@ namespace SnapdragonControl
 
         public bool AdaptiveContrastVisibility
         {
-            get => m_adaptiveContrastVisbility;
+            get => m_adaptiveContrastVisibility;
             set
             {
-                if (m_adaptiveContrastVisbility == value) return;                
-                m_adaptiveContrastVisbility = value;
+                if (m_adaptiveContrastVisibility == value) return;                
+                m_adaptiveContrastVisibility = value;
                 OnPropertyChanged();
                 // This writes the same backend key as AdaptiveContrastCurrentLevel. Sending 1 or 0
                 // here replaces any contrast level set before, but m_adaptiveContrastCurrentLevel
@@ -347,7 +347,7 @@ namespace SnapdragonControl
 
                     // Backend level 1 is the visibility-only state, and it is the same value
                     // AdaptiveContrastVisibility sends as "AdaptiveContrast" when switched on.
-                    m_adaptiveContrastVisbility = adaptiveContrastCurrentLevelRaw == 1;
+                    m_adaptiveContrastVisibility = adaptiveContrastCurrentLevelRaw == 1;
 
                     OnPropertyChanged(nameof(AdaptiveContrastMaxLevel));
                     OnPropertyChanged(nameof(AdaptiveContrastCurrentLevel));
